@@ -1,0 +1,58 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace AntWorld
+{
+    public class MusicPlayer : MonoBehaviour
+    {
+        [Range(0f, 1f)]
+        public float volume = 0.4f;
+        public const string Folder = "Music";
+        public AudioSource source;
+        [Tooltip("Seconds of silence between two pieces.")]
+        public float gap = 1.5f;
+        public AudioClip[] Pieces { get; private set; } = new AudioClip[0];
+
+        private IEnumerator Start()
+        {
+            this.Pieces = Resources.LoadAll<AudioClip>(Folder);
+            // Sorted by name, ignoring case, so the order of play does not depend on load order.
+            Array.Sort<AudioClip>(this.Pieces, (AudioClip a, AudioClip b) => string.Compare(a.name, b.name, StringComparison.OrdinalIgnoreCase));
+            bool flag = this.Pieces.Length == 0 || this.source == null;
+            if (flag)
+            {
+                yield break;
+            }
+            this.source.loop = false;
+            int i = 0;
+            while (true)
+            {
+                this.source.clip = this.Pieces[i];
+                this.source.Play();
+                // Waits a frame so isPlaying has turned true before the end is watched for.
+                yield return null;
+                // A paused listener keeps the piece from counting as finished.
+                while (this.source.isPlaying || AudioListener.pause)
+                {
+                    yield return null;
+                }
+                yield return new WaitForSecondsRealtime(this.gap);
+                i = (i + 1) % this.Pieces.Length;
+            }
+        }
+
+        private void Update()
+        {
+            bool flag = this.source == null;
+            if (!flag)
+            {
+                this.source.volume = this.volume;
+                // Set every frame, so changing Audible or volume takes effect at once.
+                this.source.mute = !MusicPlayer.Audible;
+            }
+        }
+
+        public static bool Audible = true;
+    }
+}
