@@ -314,11 +314,11 @@ namespace AntWorld {
 
         IEnumerator Shelter() {
             Carry(null);
-            yield return WalkTo(insidePlace, scurry * 1.7f, Stepped, fly: false);
+            yield return WalkTo(insidePlace, scurry * 1.7f, Stepped, backwards: false);
             yield return Over(0.2f, t => _flat = t);
             _quiver = 1f; yield return Wait(1.5f);
             yield return Over(0.3f, t => _flat = 1f - t);
-            yield return WalkTo(doorPlace, scurry, Stepped, fly: false);
+            yield return WalkTo(doorPlace, scurry, Stepped, backwards: false);
             yield return TurnTo(doorTurn, 300f);
             Say(0, 0);
             _habit = 0f;     // and his anxious pacing starts again from the door.
@@ -339,7 +339,7 @@ namespace AntWorld {
         IEnumerator ComeToTheDoor() {
             Carry(null);
             _lookUp = 0f;
-            yield return WalkTo(doorPlace, scurry, Stepped, fly: false);
+            yield return WalkTo(doorPlace, scurry, Stepped, backwards: false);
         }
 
         IEnumerator WaxTheRoof(Interactor player) {
@@ -386,9 +386,9 @@ namespace AntWorld {
             _dripHeld = false;
             yield return Over(0.7f, t => { _lookUp = 0.6f * (1f - t); _rub = 0.6f * Arc(t); });
             _rub = _lookUp = 0f;
-            yield return WalkTo(insidePlace, scurry, Stepped, fly: false);
+            yield return WalkTo(insidePlace, scurry, Stepped, backwards: false);
             Carry(thorn);
-            yield return WalkTo(doorPlace, scurry * 0.8f, Stepped, fly: false);
+            yield return WalkTo(doorPlace, scurry * 0.8f, Stepped, backwards: false);
             yield return TurnTo(player.Centre, 300f);
             yield return Wait(0.3f);
             Carry(null);
