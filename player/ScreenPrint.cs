@@ -29,7 +29,7 @@ namespace AntWorld.Player
                 told.UnionWith(new[] { hud.signGroup, hud.gotGroup, hud.heldGroup, hud.tipGroup, hud.curtain });
             var bubbles = Live<BubbleScreen>().ToArray();
             foreach (var b in bubbles)
-                told.UnionWith(b.GetComponentsInChildren<CanvasGroup>(true));
+                told.Add(b.group);
             Screens(told);
             if (hud != null)
                 Hud(hud);
@@ -247,6 +247,9 @@ namespace AntWorld.Player
             float heading = Mathf.Atan2(forward.x, forward.z) * Mathf.Rad2Deg;
             string pose = ant.Phase == AntController.JumpPhase.Airborne ? "in the air"
                 : ant.Phase == AntController.JumpPhase.Gathering ? "gathering to jump" : "on the ground";
+            float tilt = Vector3.Angle(ant.Up, Vector3.up);
+            if (tilt > 20f)
+                pose += string.Format(Inv, ", tilted {0:0}° (climbing)", tilt);
             if (ant.Crouch > 0.5f)
                 pose += ", crouched";
             if (!ant.inputEnabled)

@@ -45,13 +45,14 @@ namespace UnityEngine
     {
         public Collider Collider;
         public Vector3 Centre, X, Y, Z, Half;
+        public float Reach;   // the radius of the ball round it, for quick refusals
 
         public static Box Of(Component owner, Vector3 center, Vector3 size)
         {
             Transform t = owner.transform;
             Quaternion r = t.rotation;
             Vector3 k = t.lossyScale;
-            return new Box
+            var b = new Box
             {
                 Collider = owner as Collider,
                 Centre = t.TransformPoint(center),
@@ -60,6 +61,16 @@ namespace UnityEngine
                 Z = r * Vector3.forward,
                 Half = new Vector3(MathF.Abs(k.x * size.x), MathF.Abs(k.y * size.y), MathF.Abs(k.z * size.z)) * 0.5f,
             };
+            b.Reach = b.Half.magnitude;
+            return b;
+        }
+
+        /// <summary>Whether a ray (unit dir) grown by radius may come near it within max.</summary>
+        public bool Near(Vector3 origin, Vector3 dir, float radius, float max)
+        {
+            Vector3 v = Centre - origin;
+            float along = Vector3.Dot(v, dir), r = Reach + radius;
+            return along > -r && along - r <= max && v.sqrMagnitude - along * along <= r * r;
         }
 
         public Vector3 Axis(int i) => i == 0 ? X : i == 1 ? Y : Z;
@@ -148,7 +159,7 @@ namespace UnityEngine
             bool found = false;
             foreach (var b in Boxes())
             {
-                if (!Counts(b.Collider, layerMask, queryTriggerInteraction)) continue;
+                if (!b.Near(origin, dir, 0f, maxDistance) || !Counts(b.Collider, layerMask, queryTriggerInteraction)) continue;
                 // A ray that starts inside a box does not hit it.
                 if (!Slab(b.Local(origin), b.Turn(dir), b.Half, out float t, out int face) || t < 0f || t > maxDistance)
                     continue;
@@ -178,7 +189,7 @@ namespace UnityEngine
             bool found = false;
             foreach (var b in Boxes())
             {
-                if (!Counts(b.Collider, layerMask, queryTriggerInteraction)) continue;
+                if (!b.Near(origin, dir, radius, maxDistance) || !Counts(b.Collider, layerMask, queryTriggerInteraction)) continue;
                 Vector3 o = b.Local(origin), d = b.Turn(dir);
                 if ((b.Clamp(o) - o).sqrMagnitude < radius * radius) continue;
                 // Quick refusal: the box grown by the radius on every side.
@@ -212,7 +223,7 @@ namespace UnityEngine
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             foreach (var b in Boxes())
-                if (Counts(b.Collider, layerMask, queryTriggerInteraction) && Touches(b, position, radius))
+                if (Touches(b, position, radius) && Counts(b.Collider, layerMask, queryTriggerInteraction))
                     return true;
             return false;
         }
@@ -226,13 +237,14 @@ namespace UnityEngine
             foreach (var b in Boxes())
             {
                 if (n >= results.Length) break;
-                if (Counts(b.Collider, layerMask, queryTriggerInteraction) && Touches(b, position, radius))
+                if (Touches(b, position, radius) && Counts(b.Collider, layerMask, queryTriggerInteraction))
                     results[n++] = b.Collider;
             }
             return n;
         }
 
-        static bool Touches(Box b, Vector3 p, float radius) => (b.Closest(p) - p).sqrMagnitude <= radius * radius;
+        static bool Touches(Box b, Vector3 p, float radius) => (b.Centre - p).magnitude <= b.Reach + radius
+            && (b.Closest(p) - p).sqrMagnitude <= radius * radius;
 
         static float At(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
 
