@@ -12,7 +12,7 @@
 // | Its seal: the loose flap, the way under the door  | 0, 90 (the ant pushes at 2, 90)   |
 // | Slipper                                           | 18, 118                           |
 // | Woodlouse ("roll"), resting by the slipper        | 27, 106                           |
-// | Caterpillar, the bristle on his back              | 34, 24                            |
+// | Caterpillar, lying on the bristle                 | 34, 24                            |
 // | Candle, its drops of wax                          | 36, 64                            |
 // | Cotton ball, its tufts                            | 62, 12                            |
 // | Strainer (the drain), the badge under its bars    | 96, 56                            |
@@ -27,6 +27,8 @@
 // | Deck (4 high), the springtail and his cork on it  | 148..172 x 86..100                |
 // | Springtail on the deck / where he lands           | 158, 93 / 158, 80                 |
 // | The ant starts                                    | 64, 66, facing west (to the door) |
+// | The ending: under the door, to a stop in the hall | 0.5, 90 to -6, 90 to -16, 86      |
+// | ...and back inside after it                       | 8, 86, facing east                |
 using System.Collections.Generic;
 using AntWorld;
 using Unity.Cinemachine;
