@@ -23,17 +23,30 @@ namespace UnityEngine
         /// <summary>The names of the clips played that would be heard, in order (the start reads and clears it).</summary>
         public static readonly List<string> Heard = new List<string>();
 
-        static AudioListener() => StandIn.Resetting += () =>
-        {
-            volume = 1f;
-            pause = false;
-            Heard.Clear();
-        };
+        // The sounds started this frame: heard (or not) at its end, as Unity mixes after the scripts have run, so a
+        // mute or volume set later in the same frame counts.
+        static readonly List<(AudioSource source, AudioClip clip, float scale)> Started = new List<(AudioSource, AudioClip, float)>();
 
-        internal static void Hear(AudioSource source, AudioClip clip, float volumeScale)
+        static AudioListener()
         {
-            if (!source.mute && source.volume * volumeScale > 0f && volume > 0f && !pause)
-                Heard.Add(clip.name);
+            StandIn.Resetting += () =>
+            {
+                volume = 1f;
+                pause = false;
+                Heard.Clear();
+                Started.Clear();
+            };
+            StandIn.FrameEnded += Mix;
+        }
+
+        internal static void Hear(AudioSource source, AudioClip clip, float volumeScale) => Started.Add((source, clip, volumeScale));
+
+        static void Mix()
+        {
+            foreach (var (source, clip, scale) in Started)
+                if (source != null && !source.mute && source.volume * scale > 0f && volume > 0f && !pause)
+                    Heard.Add(clip.name);
+            Started.Clear();
         }
     }
 
