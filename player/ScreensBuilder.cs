@@ -251,7 +251,8 @@ namespace AntWorld.Player
             var group = Layer(root, "Confirm new game", Dim, true);
             var confirm = group.gameObject.AddComponent<ConfirmScreen>();
             confirm.group = group;
-            confirm.box = Mid(group.transform, "Box", 0f, 0f, 860f, 380f);
+            // Beside the menu's column, not over it: else the arrows and the d-pad find its buttons before Yes.
+            confirm.box = Mid(group.transform, "Box", 520f, 0f, 860f, 380f);
             Paint<Image>(confirm.box, Panel);
             Text(confirm.box, "Question", "Start a new game?", 0f, 110f, 800f, 70f);
             Text(confirm.box, "Warning", "The game you have played will be lost.", 0f, 30f, 800f, 50f);
