@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 using AntWorld.Player;
@@ -29,16 +30,17 @@ namespace AntWorld.Tests
             game.Frames(4.5f);
             game.Do("press enter");
             game.Frames(1f);
-            game.Do("press upArrow");
             game.Do("press enter");
             game.Frames(1f);
             return game;
         }
 
-        /// <summary>The mouse pointer, from the middle of the screen, moved onto the inventory's pocket (0-based).</summary>
-        static void PointAtPocket(Game game, int pocket)
+        /// <summary>The mouse pointer moved onto the inventory's pocket (0-based), or onto a thing on the screen.</summary>
+        static void PointAtPocket(Game game, int pocket) => PointAt(game, Play.Find<InventoryScreen>().slots[pocket].transform);
+
+        static void PointAt(Game game, Transform thing)
         {
-            Vector2 at = Play.Find<InventoryScreen>().slots[pocket].transform.position; // an overlay canvas: world is screen
+            Vector2 at = thing.position; // on the overlay canvas, the world is the screen
             var mouse = UnityEngine.InputSystem.Mouse.current.position.ReadValue();
             game.Do("turn " + (at.x - mouse.x).ToString(System.Globalization.CultureInfo.InvariantCulture));
             game.Do("look " + (at.y - mouse.y).ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -156,6 +158,83 @@ namespace AntWorld.Tests
             game.Do("pad east");
             game.Frames(1f);
             Assert.DoesNotContain("Inventory", game.Do("screen"));
+        }
+
+        [Fact]
+        public void TheMouseButtonSwitchesTheWornFlashlightInPlay()
+        {
+            var game = InPlay();
+            var inventory = Play.Find<Inventory>();
+            int lamp = Shader.PropertyToID("_AntLampPosition");
+            game.Do("press tab");
+            game.Frames(1.2f);
+            Click(game, 0);
+            game.Do("press tab");
+            game.Frames(1f);
+            var light = (Flashlight)inventory.Equipped;
+            Assert.False(light.IsOn);
+
+            game.Do("click");
+            Assert.True(light.IsOn);
+            Assert.Same(light.glassOn, light.glass.sharedMaterial);
+            Assert.True(light.beam.enabled);
+            Vector3 lens = light.lens.position;
+            Vector4 shone = Shader.GetGlobalVector(lamp);
+            Assert.True(Vector3.Distance(lens, shone) < 0.1f && shone.w == light.range);
+            game.Do("click");
+            Assert.False(light.IsOn);
+            Assert.Same(light.glassOff, light.glass.sharedMaterial);
+            Assert.False(light.beam.enabled);
+            Assert.Equal(Vector4.zero, Shader.GetGlobalVector(lamp));
+
+            // On again, then taken off in the inventory: its light goes with it.
+            game.Do("click");
+            Assert.NotEqual(Vector4.zero, Shader.GetGlobalVector(lamp));
+            game.Do("press tab");
+            game.Frames(1.2f);
+            Click(game, 0);
+            Assert.Equal(Vector4.zero, Shader.GetGlobalVector(lamp));
+        }
+
+        [Fact]
+        public void WhatIsCarriedAndWornComesBackAfterASaveAndALoad()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + System.Guid.NewGuid().ToString("N"));
+            var game = InPlay(data);
+            var inventory = Play.Find<Inventory>();
+            inventory.Give("bristle");
+            for (int i = 0; i < 3; i++)
+                inventory.Give("cotton");
+            game.Do("press tab");
+            game.Frames(1.2f);
+            Click(game, 2);
+            game.Do("press tab");
+            game.Frames(1f);
+            game.Do("press escape"); // saves, and shows the menu
+            game.Frames(1f);
+            game.Quit();
+            // An id this world does not know is dropped on loading.
+            string file = Path.Combine(data, "save.json");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"items\": [", "\"items\": [ \"nonsense\","));
+
+            game = Continued(data);
+            inventory = Play.Find<Inventory>();
+            Assert.Equal(new[] { "flashlight", "bristle", "cotton", "cotton", "cotton" }, inventory.ItemIds());
+            Assert.Equal("cotton", inventory.EquippedId);
+            Assert.Same(inventory.rightAntenna, inventory.Equipped.transform.parent);
+            Assert.Contains("hud: held cotton", game.Do("screen"));
+
+            // A new game instead starts with the starting items, nothing worn.
+            game.Do("press escape");
+            game.Frames(1f);
+            game.Do("press downArrow");
+            game.Do("press enter");
+            game.Frames(1f);
+            PointAt(game, Play.Find<ConfirmScreen>().yesButton.transform); // "Start over"
+            game.Do("click");
+            game.Frames(1f);
+            Assert.Equal(new[] { "flashlight" }, inventory.ItemIds());
+            Assert.Equal("", inventory.EquippedId);
         }
     }
 }
