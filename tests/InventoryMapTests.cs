@@ -236,5 +236,162 @@ namespace AntWorld.Tests
             Assert.Equal(new[] { "flashlight" }, inventory.ItemIds());
             Assert.Equal("", inventory.EquippedId);
         }
+
+        /// <summary>Runs west from the start to the candle.</summary>
+        static void RunToTheCandle(Game game)
+        {
+            game.Do("hold leftShift");
+            game.Do("hold w");
+            game.Frames(3.2f);
+            game.Do("release w");
+            game.Do("release leftShift");
+            game.Frames(0.5f);
+        }
+
+        /// <summary>A one-channel texture of the map's drawing, row by row from the bottom, read back from its PNG.</summary>
+        static byte[] Pixels(MapScreen map, string name)
+        {
+            var texture = (Texture2D)map.drawing.material.GetTexture(Shader.PropertyToID(name));
+            byte[] png = texture.EncodeToPNG();
+            var packed = new MemoryStream();
+            for (int at = 8; at < png.Length; )
+            {
+                int length = png[at] << 24 | png[at + 1] << 16 | png[at + 2] << 8 | png[at + 3];
+                if (System.Text.Encoding.ASCII.GetString(png, at + 4, 4) == "IDAT")
+                    packed.Write(png, at + 8, length);
+                at += 12 + length;
+            }
+            packed.Position = 0;
+            var rows = new MemoryStream();
+            new ZLibStream(packed, CompressionMode.Decompress).CopyTo(rows);
+            byte[] raw = rows.ToArray();
+            int w = texture.width, h = texture.height;
+            var pixels = new byte[w * h];
+            for (int y = 0; y < h; y++)
+                Array.Copy(raw, (h - 1 - y) * (w + 1) + 1, pixels, y * w, w);
+            return pixels;
+        }
+
+        [Fact]
+        public void MOpensTheMapWhereWhatWasFoundIsDrawnIn()
+        {
+            var game = InPlay();
+            var map = Play.Find<MapScreen>();
+            var memory = map.memory;
+            int candle = memory.room.Find("Candle").GetSiblingIndex() + 1;
+            RunToTheCandle(game);
+            game.Do("press m");
+            game.Frames(0.1f);
+            Assert.True(map.sheet.anchoredPosition.y > 100f);
+            Assert.Equal(0, Pixels(map, "_Known")[candle]);
+            game.Frames(1.5f);
+            Assert.Equal(255, Pixels(map, "_Known")[candle]);
+            Assert.Equal(memory.Walked, Pixels(map, "_Walked"));
+            Assert.Contains(memory.Walked, b => b == 255);
+            string shown = game.Do("screen");
+            Assert.Contains("map: drawn: Room, Candle", shown);
+            // The ant's mark where it stands on the paper (1280 wide for the 192 of the room), pointing west.
+            var ant = Play.Find<AntController>();
+            Assert.Equal((ant.Centre.x / 192f - 0.5f) * 1280f, map.mark.anchoredPosition.x, 0.5f);
+            Assert.Equal(90f, map.mark.localRotation.eulerAngles.z, 0.5f);
+
+            // Tab goes over to the inventory, M back to the map; M, Escape and B put it away.
+            game.Do("press tab");
+            game.Frames(1f);
+            Assert.False(map.IsOpen);
+            Assert.Contains("Inventory", game.Do("screen"));
+            game.Do("press m");
+            game.Frames(1f);
+            shown = game.Do("screen");
+            Assert.True(map.IsOpen);
+            Assert.DoesNotContain("Inventory", shown);
+            foreach (string away in new[] { "press m", "press escape", "pad east" })
+            {
+                if (!map.IsOpen)
+                {
+                    game.Do("press m");
+                    game.Frames(0.5f);
+                }
+                game.Do(away);
+                game.Frames(0.5f);
+                shown = game.Do("screen");
+                Assert.False(map.IsOpen, away);
+                Assert.DoesNotContain("map:", shown);
+                Assert.DoesNotContain("Menu", shown);
+                Assert.DoesNotContain("not steered", shown);
+            }
+        }
+
+        [Fact]
+        public void TheFacesOfCreaturesMetShowAndPinTheirLastSaying()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
+            var game = InPlay(data);
+            game.Do("press escape");
+            game.Frames(1f);
+            game.Quit();
+            // The caterpillar met, spoken to and helped; the spider only met.
+            string file = Path.Combine(data, "save.json");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"intro=1\"",
+                "\"caterpillar=1\", \"caterpillar.met=1\", \"caterpillar.says=1\", \"intro=1\", \"spider.met=1\""));
+            game = Continued(data);
+            game.Do("press m");
+            game.Frames(1f);
+            var map = Play.Find<MapScreen>();
+            Assert.Contains("faces: Caterpillar (ticked), Spider;", game.Do("screen"));
+            var face = map.faces[Array.FindIndex(map.creatures, c => c.name == "Caterpillar")];
+            Assert.Equal((34f / 192f - 0.5f) * 1280f, face.anchoredPosition.x, 1f);
+
+            PointAt(game, face);
+            game.Do("click");
+            game.Frames(0.5f);
+            Assert.Contains("bubble (pinned", game.Do("screen"));
+            game.Do("click");
+            game.Frames(0.5f);
+            Assert.DoesNotContain("bubble (", game.Do("screen"));
+        }
+
+        [Fact]
+        public void RedDotsMarkWhatIsStillToBeDoneNearby()
+        {
+            var game = InPlay();
+            var map = Play.Find<MapScreen>();
+            RunToTheCandle(game);
+            game.Do("press m");
+            game.Frames(1f);
+            Assert.Contains("dots: 2;", game.Do("screen"));
+            var dot = map.dots[0].anchoredPosition;
+            Assert.True(dot.x > -560f && dot.x < -300f, dot.ToString());
+            game.Do("press m");
+            game.Frames(1f);
+            // The wax taken, nothing is left to do at the candle.
+            game.Do("click");
+            game.Frames(3f);
+            Assert.Equal(1, Play.Find<Inventory>().Count("wax"));
+            game.Do("press m");
+            game.Frames(1f);
+            Assert.Contains("dots: 0;", game.Do("screen"));
+        }
+
+        [Fact]
+        public void WhatTheMapKnowsComesBackAfterASaveAndALoad()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
+            var game = InPlay(data);
+            RunToTheCandle(game);
+            var walked = (byte[])Play.Find<MapMemory>().Walked.Clone();
+            game.Do("press escape");
+            game.Frames(1f);
+            game.Quit();
+
+            game = Continued(data);
+            var memory = Play.Find<MapMemory>();
+            Assert.Equal(new[] { "Room", "Candle" }, memory.SeenNames());
+            Assert.Equal(walked, memory.Walked);
+            // What was found before shows in full at once.
+            game.Do("press m");
+            game.Frames(0.1f);
+            Assert.Equal(255, Pixels(Play.Find<MapScreen>(), "_Known")[memory.room.Find("Candle").GetSiblingIndex() + 1]);
+        }
     }
 }
