@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Text.Json.Nodes;
 using AntWorld.Player;
 using UnityEngine;
 using Xunit;
@@ -11,11 +12,13 @@ namespace AntWorld.Tests
     public class InventoryMapTests
     {
         /// <summary>A new game in play: the film played out, the menu's New Game, the opening skipped, the guide closed.</summary>
-        static Game InPlay(string data = null)
+        static Game InPlay(string data = null) => Keys(data, "enter", "enter", "escape", "enter");
+
+        static Game Keys(string data, params string[] keys)
         {
             var game = Play.Start(data);
             game.Frames(4.5f);
-            foreach (var key in new[] { "enter", "enter", "escape", "enter" })
+            foreach (var key in keys)
             {
                 game.Do("press " + key);
                 game.Frames(1f);
@@ -23,17 +26,10 @@ namespace AntWorld.Tests
             return game;
         }
 
+        static string NewData() => Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
+
         /// <summary>The game in the save folder continued from the menu.</summary>
-        static Game Continued(string data)
-        {
-            var game = Play.Start(data);
-            game.Frames(4.5f);
-            game.Do("press enter");
-            game.Frames(1f);
-            game.Do("press enter");
-            game.Frames(1f);
-            return game;
-        }
+        static Game Continued(string data) => Keys(data, "enter", "enter");
 
         /// <summary>The mouse pointer moved onto the inventory's pocket (0-based), or onto a thing on the screen.</summary>
         static void PointAtPocket(Game game, int pocket) => PointAt(game, Play.Find<InventoryScreen>().slots[pocket].transform);
@@ -42,8 +38,8 @@ namespace AntWorld.Tests
         {
             Vector2 at = thing.position; // on the overlay canvas, the world is the screen
             var mouse = UnityEngine.InputSystem.Mouse.current.position.ReadValue();
-            game.Do("turn " + (at.x - mouse.x).ToString(System.Globalization.CultureInfo.InvariantCulture));
-            game.Do("look " + (at.y - mouse.y).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            game.Do(FormattableString.Invariant($"turn {at.x - mouse.x}"));
+            game.Do(FormattableString.Invariant($"look {at.y - mouse.y}"));
         }
 
         static void Click(Game game, int pocket)
@@ -67,7 +63,11 @@ namespace AntWorld.Tests
             game.Frames(0.4f);
             Assert.True(zipper.zip.gameObject.activeSelf);
             Assert.True(zipper.gap.localScale.x > 0f);
-            Assert.True(screen.panel.localScale.x < 0.5f);
+            // The panel, not out yet, waits where the zip's mouth is on the screen.
+            Assert.Equal(0f, screen.panel.localScale.x);
+            var mouth = Camera.main.WorldToScreenPoint(zipper.Opening);
+            Assert.Equal(mouth.x - 960f, screen.panel.anchoredPosition.x, 1f);
+            Assert.Equal(mouth.y - 540f, screen.panel.anchoredPosition.y, 1f);
             game.Frames(1f);
             Assert.Equal(new Vector2(0f, 40f), screen.panel.anchoredPosition);
             Assert.Equal(1f, screen.panel.localScale.x);
@@ -116,6 +116,9 @@ namespace AntWorld.Tests
             Click(game, 2);
             Assert.Equal("cotton", inventory.EquippedId);
             Assert.Same(inventory.rightAntenna, inventory.Equipped.transform.parent);
+            // That antenna holds the carrying pose, nearly still.
+            var elbow = inventory.motion.antennaElbows[1].localRotation;
+            Assert.True(Quaternion.Angle(elbow, inventory.motion.antennaElbowsCarrying[1]) < 5f, elbow.ToString());
             PointAtPocket(game, 1);
             game.Do("click");
             game.Frames(0.1f);
@@ -194,12 +197,23 @@ namespace AntWorld.Tests
             game.Frames(1.2f);
             Click(game, 0);
             Assert.Equal(Vector4.zero, Shader.GetGlobalVector(lamp));
+
+            // Worn again: at the candle the click goes to the room (the wax), not to the light.
+            Click(game, 0);
+            game.Do("press tab");
+            game.Frames(1f);
+            RunToTheCandle(game);
+            light = (Flashlight)inventory.Equipped;
+            game.Do("click");
+            Assert.False(light.IsOn);
+            game.Frames(3f);
+            Assert.Equal(1, inventory.Count("wax"));
         }
 
         [Fact]
         public void WhatIsCarriedAndWornComesBackAfterASaveAndALoad()
         {
-            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + System.Guid.NewGuid().ToString("N"));
+            string data = NewData();
             var game = InPlay(data);
             var inventory = Play.Find<Inventory>();
             inventory.Give("bristle");
@@ -213,9 +227,6 @@ namespace AntWorld.Tests
             game.Do("press escape"); // saves, and shows the menu
             game.Frames(1f);
             game.Quit();
-            // An id this world does not know is dropped on loading.
-            string file = Path.Combine(data, "save.json");
-            File.WriteAllText(file, File.ReadAllText(file).Replace("\"items\": [", "\"items\": [ \"nonsense\","));
 
             game = Continued(data);
             inventory = Play.Find<Inventory>();
@@ -240,12 +251,8 @@ namespace AntWorld.Tests
         /// <summary>Runs west from the start to the candle.</summary>
         static void RunToTheCandle(Game game)
         {
-            game.Do("hold leftShift");
-            game.Do("hold w");
-            game.Frames(3.2f);
-            game.Do("release w");
-            game.Do("release leftShift");
-            game.Frames(0.5f);
+            foreach (var line in new[] { "hold leftShift", "hold w", "wait 3.2", "release w", "release leftShift", "wait 0.5" })
+                game.Do(line);
         }
 
         /// <summary>A one-channel texture of the map's drawing, row by row from the bottom, read back from its PNG.</summary>
@@ -325,7 +332,7 @@ namespace AntWorld.Tests
         [Fact]
         public void TheFacesOfCreaturesMetShowAndPinTheirLastSaying()
         {
-            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
+            string data = NewData();
             var game = InPlay(data);
             game.Do("press escape");
             game.Frames(1f);
@@ -376,7 +383,7 @@ namespace AntWorld.Tests
         [Fact]
         public void WhatTheMapKnowsComesBackAfterASaveAndALoad()
         {
-            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
+            string data = NewData();
             var game = InPlay(data);
             RunToTheCandle(game);
             var walked = (byte[])Play.Find<MapMemory>().Walked.Clone();
@@ -392,6 +399,78 @@ namespace AntWorld.Tests
             game.Do("press m");
             game.Frames(0.1f);
             Assert.Equal(255, Pixels(Play.Find<MapScreen>(), "_Known")[memory.room.Find("Candle").GetSiblingIndex() + 1]);
+        }
+
+        [Fact]
+        public void JoiningWorksEitherWayAndAnotherItemReplacesTheWornOne()
+        {
+            var game = InPlay();
+            var inventory = Play.Find<Inventory>();
+            inventory.Give("bristle");
+            Assert.False(inventory.Give("bristle")); // one of a kind
+            inventory.Give("cotton");
+            game.Do("press tab");
+            game.Frames(1.2f);
+            Click(game, 0);
+            var lamp = inventory.Equipped;
+            // The bristle replaces the flashlight, which goes at once; then the cotton joins with it.
+            PointAtPocket(game, 1);
+            game.Do("click");
+            Assert.Equal("bristle", inventory.EquippedId);
+            Assert.False(lamp.gameObject.activeSelf);
+            Assert.Same(inventory.leftAntenna, inventory.Equipped.transform.parent);
+            game.Frames(0.5f);
+            Click(game, 2);
+            Assert.Equal(new[] { "flashlight", "swab" }, inventory.ItemIds());
+            Assert.Equal("swab", inventory.EquippedId);
+            // Giving away the last worn copy takes it off the ant.
+            var swab = inventory.Equipped;
+            Assert.True(inventory.Take("swab"));
+            Assert.Equal("", inventory.EquippedId);
+            Assert.False(swab.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ABrokenOrForeignSaveLoadsWhatItCan()
+        {
+            string data = NewData();
+            var game = InPlay(data);
+            RunToTheCandle(game);
+            game.Do("press escape");
+            game.Frames(1f);
+            game.Quit();
+            string file = Path.Combine(data, "save.json");
+            var saved = JsonNode.Parse(File.ReadAllText(file));
+
+            // Unknown and worn items not carried, found things the room lacks, a floor not in base64.
+            saved["items"] = new JsonArray("cotton", "nonsense");
+            saved["equipped"] = "bristle";
+            saved["found"] = new JsonArray("Candle", "Chandelier");
+            saved["walked"] = "not base64!";
+            File.WriteAllText(file, saved.ToJsonString());
+            game = Continued(data);
+            var inventory = Play.Find<Inventory>();
+            var memory = Play.Find<MapMemory>();
+            Assert.Equal(new[] { "cotton" }, inventory.ItemIds());
+            Assert.Equal("", inventory.EquippedId);
+            Assert.Contains("Candle", memory.SeenNames());
+            Assert.DoesNotContain("Chandelier", memory.SeenNames());
+            // Only the floor round the ant, looked at on loading, is walked.
+            Assert.Equal(0, memory.Walked[66 * 128 / 192 * 128 + 64 * 128 / 192]);
+            game.Quit();
+
+            // An empty list of items is no list: the starting items. A save of another world starts this one again.
+            saved["items"] = new JsonArray();
+            File.WriteAllText(file, saved.ToJsonString());
+            game = Continued(data);
+            Assert.Equal(new[] { "flashlight" }, Play.Find<Inventory>().ItemIds());
+            game.Quit();
+            saved["items"] = new JsonArray("cotton");
+            saved["world"] = 1;
+            File.WriteAllText(file, saved.ToJsonString());
+            game = Continued(data);
+            Assert.Equal(new[] { "flashlight" }, Play.Find<Inventory>().ItemIds());
+            Assert.Equal(new[] { "Room" }, Play.Find<MapMemory>().SeenNames());
         }
     }
 }
