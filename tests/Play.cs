@@ -23,6 +23,8 @@ namespace AntWorld.Tests
         public static Game Menu(string data = null)
         {
             var game = Start(data);
+            // The film reads its keys from its second frame on.
+            game.Frames(0.2f);
             game.Do("press escape");
             game.Frames(1.5f);
             game.Do("press enter");
