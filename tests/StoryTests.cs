@@ -137,6 +137,25 @@ namespace AntWorld.Tests
         }
 
         [Fact]
+        public void Restored_EachStandsAsTheStorySays()
+        {
+            Resume(64f, 66f, -90f, "", "\"flashlight\"", "\"intro=1\",\"badge=1\",\"springtail=1\",\"roll=3\"");
+            var strainer = Play.Find<Strainer>();
+            Assert.False(strainer.Open);
+            Assert.False(strainer.sequin.gameObject.activeSelf);
+            var tail = Play.Find<Springtail>();
+            Assert.True(tail.badge.activeSelf);
+            Assert.False(tail.cork.gameObject.activeSelf);
+            // Holding lasts only while he is under the seal: restored, he stands ready before it, the flap down.
+            var roll = Play.Find<Woodlouse>();
+            Assert.Equal(Woodlouse.Ready, Story["roll"]);
+            Assert.True(Vector3.Distance(roll.transform.position, roll.way[roll.way.Length - 1]) < 0.01f);
+            var seal = Play.Find<DoorSeal>();
+            Assert.False(seal.wedge.activeSelf);
+            Assert.Equal(seal.restAngle, seal.hinge.localEulerAngles.x, 1);
+        }
+
+        [Fact]
         public void Door_TellsAnUprightAntToDuck_TheDuckingAntPlaysTheEnding()
         {
             var game = Resume(4f, 90f, -90f, "", "\"flashlight\"", "\"intro=1\",\"roll=4\"");
