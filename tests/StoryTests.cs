@@ -20,12 +20,7 @@ namespace AntWorld.Tests
             File.WriteAllText(Path.Combine(data, "save.json"), FormattableString.Invariant(
                 $"{{\"world\":2,\"position\":{{\"x\":{x},\"y\":0,\"z\":{z}}},\"rotation\":{{\"x\":0,\"y\":{q.y},\"z\":0,\"w\":{q.w}}},")
                 + FormattableString.Invariant($"\"cameraPitch\":17.5,\"cameraZoom\":1,\"items\":[{items}],\"equipped\":\"{worn}\",\"story\":[{marks}]}}"));
-            var game = Play.Start(data);
-            game.Frames(0.1f);
-            game.Do("press escape");
-            game.Frames(1.5f);
-            game.Do("press enter");
-            game.Frames(1f);
+            var game = Play.Menu(data);
             game.Do("press enter"); // Continue
             game.Frames(0.5f);
             return game;
