@@ -11,26 +11,6 @@ namespace AntWorld.Tests
     /// <summary>The inventory (Tab) and the map (M), played through the start.</summary>
     public class InventoryMapTests
     {
-        /// <summary>A new game in play: the film played out, the menu's New Game, the opening skipped, the guide closed.</summary>
-        static Game InPlay(string data = null) => Keys(data, "enter", "enter", "escape", "enter");
-
-        static Game Keys(string data, params string[] keys)
-        {
-            var game = Play.Start(data);
-            game.Frames(4.5f);
-            foreach (var key in keys)
-            {
-                game.Do("press " + key);
-                game.Frames(1f);
-            }
-            return game;
-        }
-
-        static string NewData() => Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
-
-        /// <summary>The game in the save folder continued from the menu.</summary>
-        static Game Continued(string data) => Keys(data, "enter", "enter");
-
         /// <summary>The mouse pointer moved onto the inventory's pocket (0-based), or onto a thing on the screen.</summary>
         static void PointAtPocket(Game game, int pocket) => PointAt(game, Play.Find<InventoryScreen>().slots[pocket].transform);
 
@@ -52,7 +32,7 @@ namespace AntWorld.Tests
         [Fact]
         public void TabOpensTheInventoryOutOfTheZipAndEscapeClosesIt()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var inventory = Play.Find<Inventory>();
             inventory.Give("cotton");
             inventory.Give("cotton");
@@ -91,7 +71,7 @@ namespace AntWorld.Tests
         [Fact]
         public void AClickPutsOnTakesOffAndJoins()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var inventory = Play.Find<Inventory>();
             inventory.Give("bristle");
             inventory.Give("cotton");
@@ -133,7 +113,7 @@ namespace AntWorld.Tests
         [Fact]
         public void TheHintTellsWhatAClickWouldDoInTheControllersWords()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var inventory = Play.Find<Inventory>();
             inventory.Give("cotton");
             inventory.Give("bristle");
@@ -166,7 +146,7 @@ namespace AntWorld.Tests
         [Fact]
         public void TheMouseButtonSwitchesTheWornFlashlightInPlay()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var inventory = Play.Find<Inventory>();
             int lamp = Shader.PropertyToID("_AntLampPosition");
             game.Do("press tab");
@@ -213,8 +193,8 @@ namespace AntWorld.Tests
         [Fact]
         public void WhatIsCarriedAndWornComesBackAfterASaveAndALoad()
         {
-            string data = NewData();
-            var game = InPlay(data);
+            string data = Play.Folder();
+            var game = Play.NewGame(data);
             var inventory = Play.Find<Inventory>();
             inventory.Give("bristle");
             for (int i = 0; i < 3; i++)
@@ -228,7 +208,7 @@ namespace AntWorld.Tests
             game.Frames(1f);
             game.Quit();
 
-            game = Continued(data);
+            game = Play.Continue(data);
             inventory = Play.Find<Inventory>();
             Assert.Equal(new[] { "flashlight", "bristle", "cotton", "cotton", "cotton" }, inventory.ItemIds());
             Assert.Equal("cotton", inventory.EquippedId);
@@ -282,7 +262,7 @@ namespace AntWorld.Tests
         [Fact]
         public void MOpensTheMapWhereWhatWasFoundIsDrawnIn()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var map = Play.Find<MapScreen>();
             var memory = map.memory;
             int candle = memory.room.Find("Candle").GetSiblingIndex() + 1;
@@ -332,8 +312,8 @@ namespace AntWorld.Tests
         [Fact]
         public void TheFacesOfCreaturesMetShowAndPinTheirLastSaying()
         {
-            string data = NewData();
-            var game = InPlay(data);
+            string data = Play.Folder();
+            var game = Play.NewGame(data);
             game.Do("press escape");
             game.Frames(1f);
             game.Quit();
@@ -341,7 +321,7 @@ namespace AntWorld.Tests
             string file = Path.Combine(data, "save.json");
             File.WriteAllText(file, File.ReadAllText(file).Replace("\"intro=1\"",
                 "\"caterpillar=1\", \"caterpillar.met=1\", \"caterpillar.says=1\", \"intro=1\", \"spider.met=1\""));
-            game = Continued(data);
+            game = Play.Continue(data);
             game.Do("press m");
             game.Frames(1f);
             var map = Play.Find<MapScreen>();
@@ -361,7 +341,7 @@ namespace AntWorld.Tests
         [Fact]
         public void RedDotsMarkWhatIsStillToBeDoneNearby()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var map = Play.Find<MapScreen>();
             RunToTheCandle(game);
             game.Do("press m");
@@ -383,15 +363,15 @@ namespace AntWorld.Tests
         [Fact]
         public void WhatTheMapKnowsComesBackAfterASaveAndALoad()
         {
-            string data = NewData();
-            var game = InPlay(data);
+            string data = Play.Folder();
+            var game = Play.NewGame(data);
             RunToTheCandle(game);
             var walked = (byte[])Play.Find<MapMemory>().Walked.Clone();
             game.Do("press escape");
             game.Frames(1f);
             game.Quit();
 
-            game = Continued(data);
+            game = Play.Continue(data);
             var memory = Play.Find<MapMemory>();
             Assert.Equal(new[] { "Room", "Candle" }, memory.SeenNames());
             Assert.Equal(walked, memory.Walked);
@@ -404,7 +384,7 @@ namespace AntWorld.Tests
         [Fact]
         public void JoiningWorksEitherWayAndAnotherItemReplacesTheWornOne()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var inventory = Play.Find<Inventory>();
             inventory.Give("bristle");
             Assert.False(inventory.Give("bristle")); // one of a kind
@@ -433,8 +413,8 @@ namespace AntWorld.Tests
         [Fact]
         public void ABrokenOrForeignSaveLoadsWhatItCan()
         {
-            string data = NewData();
-            var game = InPlay(data);
+            string data = Play.Folder();
+            var game = Play.NewGame(data);
             RunToTheCandle(game);
             game.Do("press escape");
             game.Frames(1f);
@@ -448,7 +428,7 @@ namespace AntWorld.Tests
             saved["found"] = new JsonArray("Candle", "Chandelier");
             saved["walked"] = "not base64!";
             File.WriteAllText(file, saved.ToJsonString());
-            game = Continued(data);
+            game = Play.Continue(data);
             var inventory = Play.Find<Inventory>();
             var memory = Play.Find<MapMemory>();
             Assert.Equal(new[] { "cotton" }, inventory.ItemIds());
@@ -462,13 +442,13 @@ namespace AntWorld.Tests
             // An empty list of items is no list: the starting items. A save of another world starts this one again.
             saved["items"] = new JsonArray();
             File.WriteAllText(file, saved.ToJsonString());
-            game = Continued(data);
+            game = Play.Continue(data);
             Assert.Equal(new[] { "flashlight" }, Play.Find<Inventory>().ItemIds());
             game.Quit();
             saved["items"] = new JsonArray("cotton");
             saved["world"] = 1;
             File.WriteAllText(file, saved.ToJsonString());
-            game = Continued(data);
+            game = Play.Continue(data);
             Assert.Equal(new[] { "flashlight" }, Play.Find<Inventory>().ItemIds());
             Assert.Equal(new[] { "Room" }, Play.Find<MapMemory>().SeenNames());
         }

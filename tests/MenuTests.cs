@@ -20,26 +20,6 @@ namespace AntWorld.Tests
             return game;
         }
 
-        /// <summary>The menu: the film played out, the title card cut short by a key.</summary>
-        static Game Menu(string data = null)
-        {
-            var game = Title(data);
-            game.Do("press space");
-            game.Frames(0.6f);
-            return game;
-        }
-
-        /// <summary>A new game from the menu (New Game selected), its opening skipped and the guide closed.</summary>
-        static void Begin(Game game)
-        {
-            game.Do("press enter");
-            game.Frames(0.5f);
-            game.Do("press escape");
-            game.Frames(1f);
-            game.Do("press enter");
-            game.Frames(0.5f);
-        }
-
         static void Press(Game game, string command, int times = 1, float wait = 0.2f)
         {
             for (int i = 0; i < times; i++)
@@ -50,15 +30,6 @@ namespace AntWorld.Tests
         }
 
         static string Screen(Game game) => game.Do("screen");
-
-        /// <summary>A save folder holding that game.</summary>
-        static string Saved(SaveGame save)
-        {
-            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + System.Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(data);
-            File.WriteAllText(Path.Combine(data, "save.json"), JsonUtility.ToJson(save));
-            return data;
-        }
 
         static SaveGame Elsewhere(int world = 2) => new SaveGame
         {
@@ -101,7 +72,7 @@ namespace AntWorld.Tests
         [Fact]
         public void NewGamePlaysTheOpeningThenTheGuideAndIsSavedAtOnce()
         {
-            var game = Menu();
+            var game = Play.Menu();
             game.Do("press enter");
             game.Frames(0.5f);
             Assert.True(File.Exists(SaveFile));
@@ -119,7 +90,7 @@ namespace AntWorld.Tests
         [Fact]
         public void NewGameOverAGameAsksFirst()
         {
-            var game = Menu(Saved(Elsewhere()));
+            var game = Play.Menu(Play.Saved(Elsewhere()));
             Press(game, "press downArrow");
             // No, Escape and B each go back with New Game selected.
             foreach (string no in new[] { "press enter", "press escape", "pad east" })
@@ -149,7 +120,7 @@ namespace AntWorld.Tests
         [Fact]
         public void TheOpeningShowsItsCardsInTurnAndComesBackToItsButton()
         {
-            var game = Menu();
+            var game = Play.Menu();
             var opening = Play.Find<Opening>();
             Press(game, "press downArrow", 3);
             Assert.Contains("[> Opening <]", Screen(game));
@@ -184,7 +155,7 @@ namespace AntWorld.Tests
         [Fact]
         public void ContinueBringsTheGameBackAsItWasLeft()
         {
-            var game = Menu(Saved(Elsewhere()));
+            var game = Play.Menu(Play.Saved(Elsewhere()));
             Assert.Contains("[> Continue <]", Screen(game));
             Press(game, "press enter", 1, 0.5f);
             var ant = Play.Find<AntController>().transform;
@@ -204,14 +175,14 @@ namespace AntWorld.Tests
         [Fact]
         public void ASaveOfAnotherWorldStartsAfreshAndABadOneStartsClean()
         {
-            var game = Menu(Saved(Elsewhere(world: 1)));
+            var game = Play.Menu(Play.Saved(Elsewhere(world: 1)));
             Assert.Contains("[> Continue <]", Screen(game));
             Assert.Equal(64f, Play.Find<AntController>().transform.position.x, 2);
             Assert.DoesNotContain("wax", Play.Find<Inventory>().ItemIds());
 
-            string data = Saved(Elsewhere());
+            string data = Play.Saved(Elsewhere());
             File.WriteAllText(Path.Combine(data, "save.json"), "{not a save");
-            game = Menu(data);
+            game = Play.Menu(data);
             Assert.Contains("[Continue (off)] [> New Game <]", Screen(game));
             Assert.Equal(64f, Play.Find<AntController>().transform.position.x, 2);
         }
@@ -219,9 +190,9 @@ namespace AntWorld.Tests
         [Fact]
         public void TheGameIsSavedFromPlayButNotFromTheInventoryOrMapNorWhenReadOnly()
         {
-            var game = Menu();
+            var game = Play.Menu();
             Play.Find<GameFlow>().autosaveSeconds = 2f;
-            Begin(game);
+            Play.Begin(game);
             File.Delete(SaveFile);
             game.Frames(1f);
             Assert.False(File.Exists(SaveFile));
@@ -254,13 +225,12 @@ namespace AntWorld.Tests
         [Fact]
         public void QuittingSavesOnlyWhenAGameWasPlayed()
         {
-            var game = Menu(Saved(Elsewhere()));
+            var game = Play.Menu(Play.Saved(Elsewhere()));
             File.Delete(SaveFile);
             game.Quit();
             Assert.False(File.Exists(SaveFile));
 
-            game = Menu();
-            Begin(game);
+            game = Play.NewGame();
             File.Delete(SaveFile);
             game.Quit();
             Assert.True(File.Exists(SaveFile));
@@ -269,7 +239,7 @@ namespace AntWorld.Tests
         [Fact]
         public void EscapeSavesAndOpensTheMenuAndGoesBackOnlyAfterPlay()
         {
-            var game = Menu(Saved(Elsewhere()));
+            var game = Play.Menu(Play.Saved(Elsewhere()));
             Press(game, "press escape", 1, 0.5f);
             Assert.Contains("[> Continue <]", Screen(game));
             Press(game, "press enter", 1, 0.5f);
@@ -285,7 +255,7 @@ namespace AntWorld.Tests
         [Fact]
         public void TheControlsGuideFromTheMenuNamesTheKeysAndThePadsButtons()
         {
-            var game = Menu();
+            var game = Play.Menu();
             Press(game, "press downArrow", 2);
             Press(game, "press enter", 1, 0.5f);
             string guide = Screen(game);
@@ -327,9 +297,9 @@ namespace AntWorld.Tests
         [Fact]
         public void SettingsShowAsSavedAndASwitchTurnedIsSavedAndApplied()
         {
-            string data = Saved(Elsewhere());
+            string data = Play.Saved(Elsewhere());
             File.WriteAllText(Path.Combine(data, "settings.json"), "{\"sound\": false}");
-            var game = Menu(data);
+            var game = Play.Menu(data);
             Assert.Equal(0f, AudioListener.volume);
             Press(game, "press downArrow", 2);
             Press(game, "press enter", 1, 0.5f);
@@ -368,15 +338,14 @@ namespace AntWorld.Tests
         [Fact]
         public void ExitSavesWhenAGameWasPlayedAndQuits()
         {
-            var game = Menu();
+            var game = Play.Menu();
             Press(game, "press downArrow", 4);
             Assert.Contains("[> Exit <]", Screen(game));
             Press(game, "press enter", 1, 0.5f);
             Assert.True(game.Over);
             Assert.False(File.Exists(SaveFile));
 
-            game = Menu();
-            Begin(game);
+            game = Play.NewGame();
             Press(game, "press escape", 1, 0.5f);
             File.Delete(SaveFile);
             Press(game, "press downArrow", 5);

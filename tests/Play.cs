@@ -11,9 +11,7 @@ namespace AntWorld.Tests
         /// <summary>A fresh game at the logo film, saving into a new folder (or into <paramref name="data"/>).</summary>
         public static Game Start(string data = null)
         {
-            data ??= Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(data);
-            Environment.SetEnvironmentVariable("ANTWORLD_DATA", data);
+            Environment.SetEnvironmentVariable("ANTWORLD_DATA", data ?? Folder());
             var game = new Game();
             game.Start();
             return game;
@@ -35,7 +33,12 @@ namespace AntWorld.Tests
         /// <summary>A new game, its opening skipped and the controls guide closed: the ant in play.</summary>
         public static Game NewGame(string data = null)
         {
-            var game = Menu(data);
+            return Begin(Menu(data));
+        }
+
+        /// <summary>From the menu, New Game selected: the new game begun, its opening skipped and the guide closed.</summary>
+        public static Game Begin(Game game)
+        {
             game.Do("press enter");
             game.Frames(0.5f);
             game.Do("press escape");
@@ -43,6 +46,31 @@ namespace AntWorld.Tests
             game.Do("press enter");
             game.Frames(0.5f);
             return game;
+        }
+
+        /// <summary>The game saved in that folder, continued from the menu.</summary>
+        public static Game Continue(string data)
+        {
+            var game = Menu(data);
+            game.Do("press enter");
+            game.Frames(0.5f);
+            return game;
+        }
+
+        /// <summary>A new, empty save folder.</summary>
+        public static string Folder()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            return data;
+        }
+
+        /// <summary>A new save folder holding that game.</summary>
+        public static string Saved(SaveGame save)
+        {
+            string data = Folder();
+            File.WriteAllText(Path.Combine(data, "save.json"), JsonUtility.ToJson(save));
+            return data;
         }
 
         /// <summary>The one live object of that kind, found as the scripts find it.</summary>

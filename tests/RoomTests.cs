@@ -18,25 +18,15 @@ namespace AntWorld.Tests
         static readonly Vector3 AtSilverfish = new Vector3(112f, 0f, 9.5f);
         static readonly Vector3 AtSpider = new Vector3(148.5f, 0f, 17.5f);
 
-        /// <summary>A saved game written into a fresh folder, the film and the title card let go, and Continue: the ant
-        /// in play where the save puts it. The opening thought is marked heard, so no thought of its own hangs about.</summary>
+        /// <summary>A saved game continued: the ant in play where the save puts it. The opening thought is marked heard,
+        /// so no thought of its own hangs about.</summary>
         static Game Room(Vector3 at, float yaw, string equipped, string[] items, params string[] marks)
         {
-            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(data);
-            var save = new SaveGame
+            return Play.Continue(Play.Saved(new SaveGame
             {
                 world = 2, position = at, rotation = Quaternion.Euler(0f, yaw, 0f), cameraPitch = 17.5f, cameraZoom = 1f,
                 items = items, equipped = equipped, story = marks.Append("intro=1").ToArray(),
-            };
-            File.WriteAllText(Path.Combine(data, "save.json"), JsonUtility.ToJson(save));
-            var game = Play.Start(data);
-            game.Frames(4.5f); // the logo film plays out
-            game.Do("press enter"); // the title card
-            game.Frames(1f);
-            game.Do("press enter"); // Continue
-            game.Frames(1f);
-            return game;
+            }));
         }
 
         /// <summary>Frames until the screen print shows that (at most the seconds given); the last print.</summary>

@@ -79,7 +79,7 @@ namespace AntWorld.Tests
             Assert.Contains("logo film could not be shown, given up", log);
 
             // Without a screen the game's scene comes at once.
-            var (output, _) = Run(Data(), "wait 0.1\nscreen\n", "-batchmode");
+            var (output, _) = Run(Play.Folder(), "wait 0.1\nscreen\n", "-batchmode");
             Assert.Contains("Title card", output);
             Assert.DoesNotContain("Logo film", output);
         }
@@ -108,7 +108,7 @@ namespace AntWorld.Tests
         [Fact]
         public void MusicIsMutedWhileTheSettingIsOff()
         {
-            string data = Data();
+            string data = Play.Folder();
             File.WriteAllText(Path.Combine(data, "settings.json"), "{\"music\": false}");
             var game = Play.Start(data);
             game.Frames(0.5f);
@@ -123,7 +123,7 @@ namespace AntWorld.Tests
         [Fact]
         public void SnapshotPutsTheGameInTheStateAsksWritesAPictureAndLeavesTheSave()
         {
-            string data = Data(), save = Path.Combine(data, "save.json"), png = Path.Combine(data, "shots", "out.png");
+            string data = Play.Folder(), save = Path.Combine(data, "save.json"), png = Path.Combine(data, "shots", "out.png");
             File.WriteAllText(save, "{\"world\": 2, \"items\": [\"flashlight\"], \"story\": [\"intro=1\"]}");
             byte[] before = File.ReadAllBytes(save);
             var (output, code) = Run(data, "wait 30\n", "-snapshot", png, "-controls");
@@ -137,7 +137,7 @@ namespace AntWorld.Tests
         [Fact]
         public void SnapshotHoldsTheLogoFilmDropsABadViewAndTimesTheOpening()
         {
-            string data = Data(), png = Path.Combine(data, "film.png"), frames = Path.Combine(data, "frames.txt");
+            string data = Play.Folder(), png = Path.Combine(data, "film.png"), frames = Path.Combine(data, "frames.txt");
             var (output, _) = Run(data, "wait 30\n", "-snapshot", png, "-logofilm", "2", "-view", "a,2,3,4,5,6,7");
             Assert.Contains("Warning: AntWorld: could not read the numbers after -view", output);
             Assert.Contains("AntWorld: logo film held at 2.40", output);
@@ -149,13 +149,6 @@ namespace AntWorld.Tests
             string[] lines = File.ReadAllLines(frames);
             Assert.Equal("second 00: 60 frames, 16.7 ms each, the longest 16.7 ms", lines[0]);
             Assert.Equal(23, lines.Length);
-        }
-
-        static string Data()
-        {
-            string data = Path.Combine(Path.GetTempPath(), "antworld-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(data);
-            return data;
         }
 
         static void AssertPicture(string png)

@@ -14,16 +14,12 @@ namespace AntWorld.Tests
         /// marks; continued from the menu.</summary>
         static Game Resume(float x, float z, float yaw, string worn, string items, string marks)
         {
-            var data = Path.Combine(Path.GetTempPath(), "antworld-story-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(data);
-            var q = Quaternion.Euler(0f, yaw, 0f);
-            File.WriteAllText(Path.Combine(data, "save.json"), FormattableString.Invariant(
-                $"{{\"world\":2,\"position\":{{\"x\":{x},\"y\":0,\"z\":{z}}},\"rotation\":{{\"x\":0,\"y\":{q.y},\"z\":0,\"w\":{q.w}}},")
-                + FormattableString.Invariant($"\"cameraPitch\":17.5,\"cameraZoom\":1,\"items\":[{items}],\"equipped\":\"{worn}\",\"story\":[{marks}]}}"));
-            var game = Play.Menu(data);
-            game.Do("press enter"); // Continue
-            game.Frames(0.5f);
-            return game;
+            return Play.Continue(Play.Saved(new SaveGame
+            {
+                world = 2, position = new Vector3(x, 0f, z), rotation = Quaternion.Euler(0f, yaw, 0f), cameraPitch = 17.5f,
+                cameraZoom = 1f, items = items.Split(' '), equipped = worn,
+                story = marks.Split(' ', StringSplitOptions.RemoveEmptyEntries),
+            }));
         }
 
         static Story Story => Play.Find<Story>();
@@ -32,7 +28,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Strainer_LooksDownWithoutTheHook_FishesTheBadgeUpWithIt()
         {
-            var game = Resume(98.5f, 56f, -90f, "", "\"flashlight\",\"hook\"", "\"intro=1\"");
+            var game = Resume(98.5f, 56f, -90f, "", "flashlight hook", "intro=1");
             var strainer = Play.Find<Strainer>();
             game.Do("click");
             game.Frames(0.5f);
@@ -54,7 +50,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Springtail_TriesTheCottonOn_WearsTheBadge_GivesTheCork()
         {
-            var game = Resume(158f, 77f, 0f, "cotton", "\"flashlight\",\"cotton\",\"badge\"", "\"intro=1\"");
+            var game = Resume(158f, 77f, 0f, "cotton", "flashlight cotton badge", "intro=1");
             var tail = Play.Find<Springtail>();
             game.Frames(2f); // he hops down to the ant
             game.Do("click");
@@ -78,7 +74,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Seal_CallsTheWoodlouse_WhoDrinksTheWetSwab()
         {
-            var game = Resume(4.5f, 90f, -90f, "", "\"flashlight\",\"swab\"", "\"intro=1\",\"swab=1\"");
+            var game = Resume(4.5f, 90f, -90f, "", "flashlight swab", "intro=1 swab=1");
             var roll = Play.Find<Woodlouse>();
             game.Do("click"); // the seal
             game.Frames(12f);
@@ -100,7 +96,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Woodlouse_LiftsTheSeal_AndTheCorkPropsIt()
         {
-            var game = Resume(3.5f, 92.5f, 180f, "cork", "\"flashlight\",\"cork\"", "\"intro=1\",\"roll=2\"");
+            var game = Resume(3.5f, 92.5f, 180f, "cork", "flashlight cork", "intro=1 roll=2");
             var seal = Play.Find<DoorSeal>();
             game.Do("click");
             game.Frames(3f);
@@ -117,7 +113,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Woodlouse_TastesAndDropsWhatIsNotAWetSwab()
         {
-            var game = Resume(27f, 103f, 0f, "cotton", "\"flashlight\",\"cotton\",\"swab\"", "\"intro=1\",\"swab=2\"");
+            var game = Resume(27f, 103f, 0f, "cotton", "flashlight cotton swab", "intro=1 swab=2");
             game.Do("click");
             game.Frames(3f);
             Assert.Contains("bubble (said by Woodlouse): fluff, no", game.Do("screen"));
@@ -134,7 +130,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Restored_EachStandsAsTheStorySays()
         {
-            Resume(64f, 66f, -90f, "", "\"flashlight\"", "\"intro=1\",\"badge=1\",\"springtail=1\",\"roll=3\"");
+            Resume(64f, 66f, -90f, "", "flashlight", "intro=1 badge=1 springtail=1 roll=3");
             var strainer = Play.Find<Strainer>();
             Assert.False(strainer.Open);
             Assert.False(strainer.sequin.gameObject.activeSelf);
@@ -153,7 +149,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Door_TellsAnUprightAntToDuck_TheDuckingAntPlaysTheEnding()
         {
-            var game = Resume(4f, 90f, -90f, "", "\"flashlight\"", "\"intro=1\",\"roll=4\"");
+            var game = Resume(4f, 90f, -90f, "", "flashlight", "intro=1 roll=4");
             game.Do("hold w");
             game.Frames(2f);
             var screen = game.Do("screen");
@@ -185,7 +181,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Door_TellsAPadPlayerItsButton_EverySevenSeconds_AndASaveInTheEndingHoldsBackInside()
         {
-            var game = Resume(4f, 90f, -90f, "", "\"flashlight\"", "\"intro=1\",\"roll=4\"");
+            var game = Resume(4f, 90f, -90f, "", "flashlight", "intro=1 roll=4");
             game.Do("hold w");
             game.Frames(0.3f);
             game.Do("pad up");
@@ -207,7 +203,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Bubbles_TheOpeningThoughtHangsOverTheAntAndGoes()
         {
-            var game = Resume(64f, 66f, -90f, "", "\"flashlight\"", "");
+            var game = Resume(64f, 66f, -90f, "", "flashlight", "");
             var bubbles = Play.Find<Interactor>().bubbles;
             Assert.Null(bubbles.Showing);
             game.Frames(1.5f);
@@ -226,7 +222,7 @@ namespace AntWorld.Tests
         [Fact]
         public void Met_ByComingNear()
         {
-            var game = Resume(34f, 36f, 180f, "", "\"flashlight\"", "\"intro=1\"");
+            var game = Resume(34f, 36f, 180f, "", "flashlight", "intro=1");
             var caterpillar = Play.Find<Caterpillar>();
             Assert.False(caterpillar.Met);
             game.Do("hold w");
