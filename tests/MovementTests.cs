@@ -74,5 +74,141 @@ namespace AntWorld.Tests
             Assert.Equal(0f, ant.transform.position.y, 2);
             Assert.Contains("on the ground", game.Do("screen"));
         }
+
+        [Fact]
+        public void JumpsToItsHeightLandsAndKeepsAJumpPressedJustBeforeLanding()
+        {
+            var game = InPlay();
+            var ant = Play.Find<AntController>();
+            int jumps = 0;
+            var landings = new List<float>();
+            ant.JumpStarted += () => jumps++;
+            ant.Landed += landings.Add;
+            game.Do("press space");
+            float top = 0f;
+            while (ant.Phase != AntController.JumpPhase.Grounded)
+            {
+                top = Mathf.Max(top, ant.transform.position.y);
+                game.Frames(Game.Step);
+            }
+            Assert.InRange(top, ant.jumpHeight - 0.1f, ant.jumpHeight + 0.05f);
+            Assert.Single(landings);
+            Assert.InRange(landings[0], ant.JumpSpeed - 0.5f, ant.JumpSpeed + 0.5f);
+            // Again, and Space pressed while still falling, a few frames before it lands: it jumps once more.
+            game.Do("press space");
+            game.Frames(0.3f);
+            while (ant.VerticalSpeed >= 0f || ant.transform.position.y > 0.6f) game.Frames(Game.Step);
+            Assert.True(ant.IsAirborne);
+            game.Do("press space");
+            game.Frames(0.2f);
+            Assert.Equal(3, jumps);
+            Assert.NotEqual(AntController.JumpPhase.Grounded, ant.Phase);
+            Assert.Equal(2, landings.Count);
+        }
+
+        [Fact]
+        public void CrouchesSlowlyWalksSlowAndStandsUpInTheAir()
+        {
+            var game = InPlay();
+            var ant = Play.Find<AntController>();
+            var legs = Play.Find<AntLegs>();
+            game.Do("hold leftCtrl");
+            game.Frames(0.1f);
+            Assert.InRange(ant.Crouch, 0.5f, 0.9f); // part way down after 0.1 of its 0.15 s
+            game.Frames(0.1f);
+            Assert.Equal(1f, ant.Crouch);
+            Assert.True(legs.body.localPosition.y < legs.bodyHeight - legs.crouchDepth + 0.03f);
+            Assert.Contains("crouched", game.Do("screen"));
+            Hold(game, 1f, "w");
+            Assert.InRange(Flat(ant.Velocity), ant.crouchSpeed - 0.1f, ant.crouchSpeed + 0.1f);
+            game.Do("press space");
+            game.Frames(0.2f);
+            Assert.True(ant.IsAirborne);
+            Assert.True(ant.Crouch < 0.5f);
+            game.Do("release leftCtrl");
+        }
+
+        [Fact]
+        public void ClimbsTheTowelWhicheverWayItFaces()
+        {
+            var game = InPlay();
+            var ant = Put(69f, 0f, 95f, 0f);
+            Hold(game, 3f, "w");
+            Assert.True(ant.transform.position.y > 3f);
+            Assert.True(ant.Up.z < -0.9f); // its feet on the towel, which faces south
+            Assert.Contains("(climbing)", game.Do("screen"));
+            // Backwards, and sideways.
+            ant = Put(69f, 0f, 96f, 180f);
+            Hold(game, 4f, "s");
+            Assert.True(ant.transform.position.y > 3f);
+            ant = Put(69f, 0f, 96f, 90f);
+            Hold(game, 3f, "a");
+            Assert.True(ant.transform.position.y > 3f);
+        }
+
+        [Fact]
+        public void NeitherASteepSmoothSlopeNorACreatureIsGround()
+        {
+            var game = InPlay();
+            float[] heights = new float[2];
+            for (int i = 0; i < 2; i++)
+            {
+                // A smooth board across the open floor, rising northwards: 40 degrees, then 60 (maxSlope is 50).
+                float angle = i == 0 ? 40f : 60f, rad = angle * Mathf.Deg2Rad;
+                var board = new GameObject("Board");
+                board.transform.SetPositionAndRotation(new Vector3(130f, 10f * Mathf.Sin(rad) - 0.5f * Mathf.Cos(rad), 40f),
+                    Quaternion.Euler(-angle, 0f, 0f));
+                board.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 20f);
+                var ant = Put(130f, 0f, 40f - 10f * Mathf.Cos(rad) - 2f, 0f);
+                Hold(game, 3f, "w");
+                heights[i] = ant.transform.position.y;
+                Object.Destroy(board);
+                game.Frames(Game.Step);
+            }
+            Assert.True(heights[0] > 3f);
+            Assert.True(heights[1] < 0.3f);
+            // Put on the caterpillar's back, the ant never stands there: it hops, and with W it gets down to the floor.
+            var on = Put(34f, 0.5f, 24f, 60f);
+            for (int i = 0; i < 90; i++)
+            {
+                game.Frames(Game.Step);
+                Assert.Equal(AntController.JumpPhase.Airborne, on.Phase);
+            }
+            Hold(game, 2f, "w");
+            game.Frames(0.5f);
+            Assert.Equal(AntController.JumpPhase.Grounded, on.Phase);
+            Assert.Equal(0f, on.transform.position.y, 2);
+        }
+
+        [Fact]
+        public void StopsWhileAScreenIsOpenOrItIsBusy()
+        {
+            var game = InPlay();
+            var ant = Play.Find<AntController>();
+            game.Do("hold w");
+            game.Frames(1f);
+            game.Do("press tab");
+            game.Frames(0.5f);
+            Assert.False(ant.inputEnabled);
+            Assert.Equal(0f, Flat(ant.Velocity), 3);
+            Assert.Contains("not steered", game.Do("screen"));
+            game.Do("press tab");
+            game.Frames(0.5f);
+            Assert.True(Flat(ant.Velocity) > 3f);
+            // By the candle, a click takes a drop of wax: while the ant is at it, W does nothing.
+            game.Do("release w");
+            Put(39.6f, 0f, 66f, -90f);
+            game.Frames(0.3f);
+            game.Do("hold w");
+            game.Do("click");
+            Assert.True(Play.Find<Interactor>().Busy);
+            Vector3 at = ant.transform.position;
+            game.Frames(0.2f);
+            Assert.False(ant.inputEnabled);
+            Assert.True((ant.transform.position - at).magnitude < 0.05f);
+            game.Frames(1f);
+            game.Do("release w");
+            Assert.True(ant.transform.position.x < at.x - 1f);
+        }
     }
 }
