@@ -210,5 +210,105 @@ namespace AntWorld.Tests
             game.Do("release w");
             Assert.True(ant.transform.position.x < at.x - 1f);
         }
+
+
+        [Fact]
+        public void AutoWalkWandersJumpsCrouchesAndRunsByItself()
+        {
+            var game = InPlay();
+            var ant = Put(96f, 0f, 40f, 0f); // the open middle of the floor
+            int jumps = 0;
+            ant.JumpStarted += () => jumps++;
+            ant.autoWalk = true;
+            float crouch = 0f, speed = 0f, far = 0f;
+            for (int i = 0; i < 16 * 60; i++)
+            {
+                game.Frames(Game.Step);
+                crouch = Mathf.Max(crouch, ant.Crouch);
+                if (!ant.IsAirborne) speed = Mathf.Max(speed, Flat(ant.Velocity));
+                far = Mathf.Max(far, Flat(ant.transform.position - new Vector3(96f, 0f, 40f)));
+            }
+            Assert.True(jumps >= 3);
+            Assert.Equal(1f, crouch);
+            Assert.True(speed > ant.walkSpeed + 2f); // it runs a while
+            Assert.True(far > 5f);
+        }
+
+        [Fact]
+        public void LegsStepInTwoTripodsAndPlantOnTheGround()
+        {
+            var game = InPlay();
+            var legs = Play.Find<AntLegs>();
+            var planted = new List<AntLeg>();
+            legs.FootPlanted += planted.Add;
+            game.Do("hold w");
+            for (int i = 0; i < 60; i++)
+            {
+                game.Frames(Game.Step);
+                // Only one tripod is ever in the air at a time.
+                Assert.True(legs.legs.Where(l => l.swinging).Select(l => l.tripod).Distinct().Count() <= 1);
+            }
+            game.Do("release w");
+            Assert.True(planted.Count >= 12);
+            Assert.Contains(planted, l => l.tripod == 0);
+            Assert.Contains(planted, l => l.tripod == 1);
+            foreach (var leg in legs.legs.Where(l => !l.swinging))
+                Assert.Equal(legs.ankleHeight, leg.foot.y, 2);
+            // On the towel the feet plant on it, where the rays find it.
+            Put(69f, 0f, 97f, 0f);
+            Hold(game, 2f, "w");
+            Assert.Contains(legs.legs, l => !l.swinging && l.footNormal.z < -0.9f);
+            // PoseAtRest puts every foot down under its rest place at once.
+            var ant = Put(96f, 0f, 40f, 30f);
+            foreach (var leg in legs.legs)
+            {
+                Assert.False(leg.swinging);
+                Assert.True((leg.foot - (ant.transform.TransformPoint(leg.restPosition) + Vector3.up * legs.ankleHeight)).magnitude < 0.01f);
+            }
+        }
+
+        [Fact]
+        public void StepsJumpsAndHardLandingsAreHeard()
+        {
+            var game = InPlay();
+            var legs = Play.Find<AntLegs>();
+            int planted = 0;
+            legs.FootPlanted += l => planted++;
+            game.Do("screen");
+            game.Do("hold w");
+            game.Do("hold leftShift");
+            int steps = 0, last = -10;
+            for (int i = 0; i < 60; i++)
+            {
+                game.Frames(Game.Step);
+                int now = AudioListener.Heard.Count(h => h == "ant step");
+                AudioListener.Heard.Clear();
+                if (now == 0) continue;
+                Assert.Equal(1, now);
+                Assert.True(i - last >= 3); // not two within 0.04 s
+                last = i;
+                steps++;
+            }
+            game.Do("release w");
+            game.Do("release leftShift");
+            Assert.True(steps >= 10);
+            Assert.True(steps < planted); // feet planting together make one sound
+            game.Frames(0.5f);
+            game.Do("screen");
+            game.Do("press space");
+            game.Frames(1f);
+            Assert.Contains("heard: ant jump, ant lands", game.Do("screen"));
+            // Falling by the towel and drifting slowly into it, the ant lands too softly to be heard.
+            var ant = Put(69f, 20f, 97.95f, 0f);
+            Assert.True(ant.IsAirborne);
+            var landings = new List<float>();
+            ant.Landed += landings.Add;
+            game.Do("screen");
+            Hold(game, 0.1f, "w");
+            game.Frames(1.5f);
+            Assert.Single(landings);
+            Assert.True(landings[0] < 0.15f * ant.JumpSpeed);
+            Assert.DoesNotContain("ant lands", game.Do("screen"));
+        }
     }
 }
