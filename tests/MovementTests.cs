@@ -144,6 +144,11 @@ namespace AntWorld.Tests
             ant = Put(69f, 0f, 96f, 90f);
             Hold(game, 3f, "a");
             Assert.True(ant.transform.position.y > 3f);
+            // Set on the cord where it lies on the floor, a little askew: it turns itself along it and up to the basin.
+            ant = Put(140f, 0.2f, 56f, 85f);
+            Hold(game, 6f, "w");
+            Assert.True(ant.transform.position.y > 5f);
+            Assert.InRange(Mathf.Atan2(ant.transform.forward.x, ant.transform.forward.z) * Mathf.Rad2Deg, 97f, 106f);
         }
 
         [Fact]
@@ -309,6 +314,91 @@ namespace AntWorld.Tests
             Assert.Single(landings);
             Assert.True(landings[0] < 0.15f * ant.JumpSpeed);
             Assert.DoesNotContain("ant lands", game.Do("screen"));
+        }
+
+        static float Signed(float degrees) => Mathf.DeltaAngle(0f, degrees);
+
+        [Fact]
+        public void TheBodyTurnsNodsDipsAndHoldsACarryingAntennaStill()
+        {
+            var game = InPlay();
+            var motion = Play.Find<AntSecondaryMotion>();
+            game.Do("turn 900");
+            game.Frames(0.15f);
+            Assert.True(Signed(motion.head.localEulerAngles.y) > 5f); // into the turn
+            Assert.True(Signed(motion.abdomen.localEulerAngles.y) < -5f); // out of it
+            // A drop of wax from the candle: the ant nods as it pulls.
+            Put(39.6f, 0f, 64f, -90f);
+            game.Frames(1f);
+            game.Do("click");
+            float nod = 0f;
+            for (int i = 0; i < 30; i++)
+            {
+                game.Frames(Game.Step);
+                nod = Mathf.Max(nod, Signed(motion.head.localEulerAngles.x));
+            }
+            Assert.True(nod > 20f);
+            // Cotton on the right antenna: its elbow takes the carrying pose and the antenna feels about far less.
+            var inventory = Play.Find<Inventory>();
+            inventory.Give("cotton");
+            inventory.Equip(inventory.Kind("cotton"));
+            game.Frames(1f);
+            Assert.True(Quaternion.Angle(motion.antennaElbows[1].localRotation, motion.antennaElbowsCarrying[1]) < 6f);
+            var rest = motion.antennaBases.Select(b => b.localRotation).ToArray();
+            float[] moved = new float[2];
+            for (int i = 0; i < 180; i++)
+            {
+                game.Frames(Game.Step);
+                for (int a = 0; a < 2; a++)
+                    moved[a] = Mathf.Max(moved[a], Quaternion.Angle(rest[a], motion.antennaBases[a].localRotation));
+            }
+            Assert.True(moved[1] < moved[0] * 0.5f);
+            // A dip asked for lowers the antenna by that much on top of its feeling about.
+            var left = Quaternion.Euler(-35f, -25f, 0f); // its rest, as the scene sets it
+            motion.Dip(0, 40f);
+            game.Frames(0.5f);
+            Assert.True(Signed((Quaternion.Inverse(left) * motion.antennaBases[0].localRotation).eulerAngles.x) > 20f);
+        }
+
+        [Fact]
+        public void TheCameraFollowsRisesOverWhatIsInTheWayAndKeepsPitchAndZoom()
+        {
+            string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "antworld-test-" + System.Guid.NewGuid().ToString("N"));
+            var game = InPlay(data);
+            var camera = Camera.main.transform;
+            var ant = Put(44f, 0f, 64f, -90f);
+            game.Frames(0.5f);
+            Vector3 back = camera.position - ant.Centre;
+            Assert.True(Vector3.Dot(back, ant.transform.forward) < -3.5f); // behind it
+            float low = camera.position.y;
+            // Up to the candle, then turned round: the candle stands between the camera and the ant.
+            Hold(game, 1.3f, "w");
+            game.Do("turn 1800");
+            game.Frames(1f);
+            Assert.True(camera.position.y > low + 1.5f);
+            // Away from it again, the camera lets itself down.
+            Hold(game, 1.5f, "w");
+            game.Frames(2f);
+            Assert.Equal(low, camera.position.y, 1);
+            // After a teleport Snap() puts the frame on the ant at once.
+            var frame = Play.Find<CameraFrame>();
+            ant = Put(120f, 0f, 30f, 45f);
+            Assert.True((frame.transform.position - ant.Centre).magnitude < 0.2f);
+            // The mouse's y tips the view and the wheel zooms; the save keeps both.
+            var orbit = Play.Find<CinemachineOrbitalFollow>();
+            game.Do("look 100");
+            game.Do("scroll 2");
+            float pitch = orbit.VerticalAxis.Value, zoom = orbit.RadialAxis.Value;
+            Assert.NotEqual(orbit.VerticalAxis.Center, pitch);
+            Assert.True(zoom < 1f);
+            game.Do("press escape"); // the menu, which saves
+            game.Frames(0.5f);
+            game = Play.Menu(data);
+            game.Do("press enter"); // Continue
+            game.Frames(1f);
+            orbit = Play.Find<CinemachineOrbitalFollow>();
+            Assert.Equal(pitch, orbit.VerticalAxis.Value, 2);
+            Assert.Equal(zoom, orbit.RadialAxis.Value, 2);
         }
     }
 }
