@@ -137,6 +137,10 @@ namespace AntWorld.Tests
             Assert.True(ant.transform.position.y > 3f);
             Assert.True(ant.Up.z < -0.9f); // its feet on the towel, which faces south
             Assert.Contains("(climbing)", game.Do("screen"));
+            // A jump off the towel goes away from it, and upwards too.
+            game.Do("press space");
+            game.Frames(0.1f);
+            Assert.True(ant.IsAirborne && ant.Velocity.z < -3f && ant.Velocity.y > 0f);
             // Backwards, and sideways.
             ant = Put(69f, 0f, 96f, 180f);
             Hold(game, 4f, "s");
