@@ -7,24 +7,9 @@ using Xunit;
 
 namespace AntWorld.Tests
 {
-    /// <summary>Issue 5: the ant moves, its legs, sounds and body, and the camera behind it.</summary>
+    /// <summary>The ant moves, its legs, sounds and body, and the camera behind it.</summary>
     public class MovementTests
     {
-        /// <summary>A new game with the ant in play (steered by the player), however many presses that takes.</summary>
-        static Game InPlay(string data = null)
-        {
-            var game = Play.NewGame(data);
-            var ant = Play.Find<AntController>();
-            var opening = Play.Find<Opening>();
-            for (int i = 0; i < 12 && !ant.inputEnabled; i++)
-            {
-                game.Do(opening != null && opening.Playing ? "press escape" : "press enter");
-                game.Frames(1f);
-            }
-            Assert.True(ant.inputEnabled);
-            return game;
-        }
-
         /// <summary>Holds the keys down for that long, then lets them go.</summary>
         static void Hold(Game game, float seconds, params string[] keys)
         {
@@ -47,7 +32,7 @@ namespace AntWorld.Tests
         [Fact]
         public void WalksRunsTurnsAndIsStoppedByAWall()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var ant = Play.Find<AntController>();
             Hold(game, 1f, "w");
             Assert.InRange(Flat(ant.Velocity), ant.walkSpeed - 0.1f, ant.walkSpeed + 0.1f);
@@ -78,7 +63,7 @@ namespace AntWorld.Tests
         [Fact]
         public void JumpsToItsHeightLandsAndKeepsAJumpPressedJustBeforeLanding()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var ant = Play.Find<AntController>();
             int jumps = 0;
             var landings = new List<float>();
@@ -109,7 +94,7 @@ namespace AntWorld.Tests
         [Fact]
         public void CrouchesSlowlyWalksSlowAndStandsUpInTheAir()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var ant = Play.Find<AntController>();
             var legs = Play.Find<AntLegs>();
             game.Do("hold leftCtrl");
@@ -131,7 +116,7 @@ namespace AntWorld.Tests
         [Fact]
         public void ClimbsTheTowelWhicheverWayItFaces()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var ant = Put(69f, 0f, 95f, 0f);
             Hold(game, 3f, "w");
             Assert.True(ant.transform.position.y > 3f);
@@ -158,7 +143,7 @@ namespace AntWorld.Tests
         [Fact]
         public void NeitherASteepSmoothSlopeNorACreatureIsGround()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             float[] heights = new float[2];
             for (int i = 0; i < 2; i++)
             {
@@ -192,7 +177,7 @@ namespace AntWorld.Tests
         [Fact]
         public void StopsWhileAScreenIsOpenOrItIsBusy()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var ant = Play.Find<AntController>();
             game.Do("hold w");
             game.Frames(1f);
@@ -224,7 +209,7 @@ namespace AntWorld.Tests
         [Fact]
         public void AutoWalkWandersJumpsCrouchesAndRunsByItself()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var ant = Put(96f, 0f, 40f, 0f); // the open middle of the floor
             int jumps = 0;
             ant.JumpStarted += () => jumps++;
@@ -246,7 +231,7 @@ namespace AntWorld.Tests
         [Fact]
         public void LegsStepInTwoTripodsAndPlantOnTheGround()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var legs = Play.Find<AntLegs>();
             var planted = new List<AntLeg>();
             legs.FootPlanted += planted.Add;
@@ -279,7 +264,7 @@ namespace AntWorld.Tests
         [Fact]
         public void StepsJumpsAndHardLandingsAreHeard()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var legs = Play.Find<AntLegs>();
             int planted = 0;
             legs.FootPlanted += l => planted++;
@@ -325,7 +310,7 @@ namespace AntWorld.Tests
         [Fact]
         public void TheBodyTurnsNodsDipsAndHoldsACarryingAntennaStill()
         {
-            var game = InPlay();
+            var game = Play.NewGame();
             var motion = Play.Find<AntSecondaryMotion>();
             game.Do("turn 900");
             game.Frames(0.15f);
@@ -368,7 +353,7 @@ namespace AntWorld.Tests
         public void TheCameraFollowsRisesOverWhatIsInTheWayAndKeepsPitchAndZoom()
         {
             string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "antworld-test-" + System.Guid.NewGuid().ToString("N"));
-            var game = InPlay(data);
+            var game = Play.NewGame(data);
             var camera = Camera.main.transform;
             var ant = Put(44f, 0f, 64f, -90f);
             game.Frames(0.5f);
