@@ -132,7 +132,6 @@ namespace UnityEngine
             s_inFrame = s_building = s_loading = s_initialised = Quitting = false;
             s_frame = 0;
             Time.Clear();
-            Screen.fullScreenMode = FullScreenMode.FullScreenWindow;
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
             QualitySettings.vSyncCount = 1;
@@ -732,7 +731,13 @@ namespace UnityEngine
     {
         public static int width => 1920;
         public static int height => 1080;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        // The player keeps the window's mode from run to run among its own preferences: here a file in the data folder.
+        static string ModeFile => Path.Combine(Application.persistentDataPath, "screen-mode");
+        public static FullScreenMode fullScreenMode
+        {
+            get => File.Exists(ModeFile) && Enum.TryParse(File.ReadAllText(ModeFile), out FullScreenMode mode) ? mode : FullScreenMode.FullScreenWindow;
+            set => File.WriteAllText(ModeFile, value.ToString());
+        }
         public static bool fullScreen
         {
             get => fullScreenMode != FullScreenMode.Windowed;

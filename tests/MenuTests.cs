@@ -332,6 +332,12 @@ namespace AntWorld.Tests
                 Press(game, "press downArrow", 5);
             }
             Press(game, "press escape", 1, 0.5f);
+
+            // The next run shows them as they were left, the window's mode too.
+            game = Play.Menu(data);
+            Press(game, "press downArrow", 2);
+            Press(game, "press enter", 1, 0.5f);
+            Assert.Contains("[> Full screen Off <] [Vertical sync Off] [Shadows Off] [Sound On] [Music Off]", Screen(game));
             MusicPlayer.Audible = true;
         }
 
