@@ -26,7 +26,7 @@ namespace AntWorld.Tests
         static Inventory Inventory => Play.Find<Interactor>().inventory;
 
         [Fact]
-        public void Strainer_LooksDownWithoutTheHook_FishesTheBadgeUpWithIt()
+        public void StrainerLooksDownWithoutTheHookFishesTheBadgeUpWithIt()
         {
             var game = Resume(98.5f, 56f, -90f, "", "flashlight hook", "intro=1");
             var strainer = Play.Find<Strainer>();
@@ -48,7 +48,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Springtail_TriesTheCottonOn_WearsTheBadge_GivesTheCork()
+        public void SpringtailTriesTheCottonOnWearsTheBadgeGivesTheCork()
         {
             var game = Resume(158f, 77f, 0f, "cotton", "flashlight cotton badge", "intro=1");
             var tail = Play.Find<Springtail>();
@@ -72,7 +72,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Seal_CallsTheWoodlouse_WhoDrinksTheWetSwab()
+        public void SealCallsTheWoodlouseWhoDrinksTheWetSwab()
         {
             var game = Resume(4.5f, 90f, -90f, "", "flashlight swab", "intro=1 swab=1");
             var roll = Play.Find<Woodlouse>();
@@ -94,7 +94,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Woodlouse_LiftsTheSeal_AndTheCorkPropsIt()
+        public void WoodlouseLiftsTheSealAndTheCorkPropsIt()
         {
             var game = Resume(3.5f, 92.5f, 180f, "cork", "flashlight cork", "intro=1 roll=2");
             var seal = Play.Find<DoorSeal>();
@@ -111,7 +111,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Woodlouse_TastesAndDropsWhatIsNotAWetSwab()
+        public void WoodlouseTastesAndDropsWhatIsNotAWetSwab()
         {
             var game = Resume(27f, 103f, 0f, "cotton", "flashlight cotton swab", "intro=1 swab=2");
             game.Do("click");
@@ -128,7 +128,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Restored_EachStandsAsTheStorySays()
+        public void RestoredEachStandsAsTheStorySays()
         {
             Resume(64f, 66f, -90f, "", "flashlight", "intro=1 badge=1 springtail=1 roll=3");
             var strainer = Play.Find<Strainer>();
@@ -147,7 +147,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Door_TellsAnUprightAntToDuck_TheDuckingAntPlaysTheEnding()
+        public void DoorTellsAnUprightAntToDuckTheDuckingAntPlaysTheEnding()
         {
             var game = Resume(4f, 90f, -90f, "", "flashlight", "intro=1 roll=4");
             game.Do("hold w");
@@ -179,7 +179,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Door_TellsAPadPlayerItsButton_EverySevenSeconds_AndASaveInTheEndingHoldsBackInside()
+        public void DoorTellsAPadPlayerItsButtonEverySevenSecondsAndASaveInTheEndingHoldsBackInside()
         {
             var game = Resume(4f, 90f, -90f, "", "flashlight", "intro=1 roll=4");
             game.Do("hold w");
@@ -201,7 +201,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Bubbles_TheOpeningThoughtHangsOverTheAntAndGoes()
+        public void BubblesTheOpeningThoughtHangsOverTheAntAndGoes()
         {
             var game = Resume(64f, 66f, -90f, "", "flashlight", "");
             var bubbles = Play.Find<Interactor>().bubbles;
@@ -220,7 +220,7 @@ namespace AntWorld.Tests
         }
 
         [Fact]
-        public void Met_ByComingNear()
+        public void MetByComingNear()
         {
             var game = Resume(34f, 36f, 180f, "", "flashlight", "intro=1");
             var caterpillar = Play.Find<Caterpillar>();
