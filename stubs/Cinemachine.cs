@@ -140,9 +140,6 @@ namespace Unity.Cinemachine
 
     public abstract class CinemachineExtension : MonoBehaviour
     {
-        /// <summary>The camera on this object.</summary>
-        public CinemachineVirtualCameraBase ComponentOwner => GetComponent<CinemachineVirtualCameraBase>();
-
         protected abstract void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage,
             ref CameraState state, float deltaTime);
 
@@ -162,9 +159,6 @@ namespace Unity.Cinemachine
         float _blended = -1f; // seconds into the blend, or -1 when not blending
         Vector3 _fromPosition;
         Quaternion _fromRotation;
-
-        public CinemachineVirtualCameraBase ActiveVirtualCamera => _live;
-        public bool IsBlending => _blended >= 0f;
 
         void LateUpdate()
         {

@@ -37,8 +37,6 @@ namespace UnityEngine
         public static event Action FrameStarting;
         public static event Action FrameEnded;
 
-        internal static string SceneName => s_scene;
-
         public static void RegisterScene(string name, Action build) => s_scenes[name] = build;
 
         public static void AddResource(string path, Object asset) => Resources.Items.Add(new KeyValuePair<string, Object>(path, asset));
@@ -772,11 +770,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     /// <summary>Scenes are the ones registered with StandIn.RegisterScene.</summary>
     public static class SceneManager
     {
@@ -784,6 +777,5 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) => StandIn.Request(sceneName);
         /// <summary>Null when the scene is not registered.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName) => StandIn.RequestAsync(sceneName);
-        public static Scene GetActiveScene() => new Scene { name = StandIn.SceneName };
     }
 }

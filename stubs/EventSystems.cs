@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
     {
         public EventSystem eventSystem { get; }
         public BaseEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
-        public GameObject selectedObject => eventSystem != null ? eventSystem.currentSelectedGameObject : null;
     }
 
     public class PointerEventData : BaseEventData

@@ -77,7 +77,7 @@ namespace UnityEngine.InputSystem
 
     public struct InputDeviceDescription
     {
-        public string interfaceName, product, manufacturer;
+        public string product, manufacturer;
     }
 
     public abstract class InputDevice
@@ -304,9 +304,6 @@ namespace UnityEngine.InputSystem
         /// <summary>Stand-in: holds a button ("buttonSouth", "start", "leftTrigger", "dpad/up", ...) down or lets it go.</summary>
         public void Set(string control, bool down) => Store((AxisControl)Control(control), down ? 1f : 0f);
 
-        /// <summary>Stand-in: pushes a stick ("leftStick", "rightStick", "dpad") to a place, each axis -1..1.</summary>
-        public void SetStick(string stick, Vector2 value) => Store((Vector2Control)Control(stick), value);
-
         InputControl Control(string path) => TryGetChildControl(path) ?? throw new ArgumentException("no gamepad control " + path);
     }
 
@@ -327,7 +324,6 @@ namespace UnityEngine.InputSystem
         }
 
         public void Enable() => enabled = true;
-        public void Disable() => enabled = false;
 
         // The most actuated control of the bindings; null while nothing is actuated.
         public InputControl activeControl
@@ -341,7 +337,6 @@ namespace UnityEngine.InputSystem
 
         public bool IsPressed() => Read(false, out _).magnitude >= 0.5f;
         public bool WasPressedThisFrame() => IsPressed() && Read(true, out _).magnitude < 0.5f;
-        public bool WasReleasedThisFrame() => !IsPressed() && Read(true, out _).magnitude >= 0.5f;
 
         public TValue ReadValue<TValue>() where TValue : struct
         {

@@ -23,14 +23,6 @@ namespace UnityEngine
             return WriteObject(obj, 0).ToJsonString(options);
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
-        {
-            if (typeof(Object).IsAssignableFrom(type))
-                throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            return ReadObject(Parse(json), Activator.CreateInstance(type, true));
-        }
-
         /// <summary>Sets the fields the JSON names; the others keep their values.</summary>
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => ReadObject(Parse(json), objectToOverwrite);
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
 
     /// <summary>Base of everything the engine owns. A destroyed object compares equal to null.</summary>
     public class Object
@@ -41,14 +40,8 @@ namespace UnityEngine
             if (go) go.transform.root._go._keep = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-            => (T)StandIn.Clone(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object
             => (T)StandIn.Clone(original, parent, false, default, default);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-            => (T)StandIn.Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)StandIn.Clone(original, parent, true, position, rotation);
 
         public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
         public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
@@ -57,11 +50,6 @@ namespace UnityEngine
                 if (findObjectsInactive == FindObjectsInactive.Include || StandIn.Active(o)) return o;
             return null;
         }
-
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-            => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-            => Array.FindAll(StandIn.All<T>(), o => findObjectsInactive == FindObjectsInactive.Include || StandIn.Active(o));
     }
 
     public sealed class GameObject : Object
@@ -87,7 +75,6 @@ namespace UnityEngine
             foreach (var t in components) AddComponent(t);
         }
 
-        public GameObject gameObject => this;
         public Transform transform => _transform;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (_transform._parent is null || _transform._parent._go.activeInHierarchy);
@@ -100,8 +87,6 @@ namespace UnityEngine
             _active = value;
             if (was != activeInHierarchy) StandIn.Activation(this, !was);
         }
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public T AddComponent<T>() where T : Component => (T)StandIn.Add(this, typeof(T));
         public Component AddComponent(Type componentType) => StandIn.Add(this, componentType);
@@ -121,11 +106,6 @@ namespace UnityEngine
             var list = new List<T>();
             foreach (var c in _components) if (c is T t && !c._dead) list.Add(t);
             return list.ToArray();
-        }
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -184,13 +164,9 @@ namespace UnityEngine
             get => _go is null ? base.name : _go.name;
             set { if (_go is null) base.name = value; else _go.name = value; }
         }
-        public string tag { get => _go.tag; set => _go.tag = value; }
-        public bool CompareTag(string tag) => _go.CompareTag(tag);
 
         public T GetComponent<T>() => _go.GetComponent<T>();
-        public Component GetComponent(Type type) => _go.GetComponent(type);
         public T[] GetComponents<T>() => _go.GetComponents<T>();
-        public bool TryGetComponent<T>(out T component) => _go.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => _go.GetComponentInParent<T>(includeInactive);
@@ -221,7 +197,5 @@ namespace UnityEngine
         /// <summary>Runs the routine at once up to its first yield; the rest is resumed by StandIn.Frame.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.StartRoutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine._done = true; }
-        public void StopCoroutine(IEnumerator routine) => StandIn.StopRoutines(this, routine);
-        public void StopAllCoroutines() => StandIn.StopRoutines(this, null);
     }
 }

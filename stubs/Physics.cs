@@ -37,7 +37,6 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     /// <summary>An oriented box in world space: its centre, unit axes and half sizes along them.</summary>

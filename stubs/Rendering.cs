@@ -75,20 +75,6 @@ namespace UnityEngine
         /// <summary>The box of what it draws, in its transform's space (the stand-in has no mesh): a unit cube.</summary>
         public Bounds localBounds = new Bounds(Vector3.zero, Vector3.one);
 
-        Material _own;
-
-        /// <summary>Its own copy of the shared material, made at the first use.</summary>
-        public Material material
-        {
-            get
-            {
-                if (sharedMaterial != null && !ReferenceEquals(sharedMaterial, _own))
-                    sharedMaterial = _own = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-                return sharedMaterial;
-            }
-            set => sharedMaterial = _own = value;
-        }
-
         public Bounds bounds => Box.Of(this, localBounds.center, localBounds.size).Bounds;
     }
 
@@ -284,8 +270,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public LightShadows shadows;
-        public Color color = Color.white;
-        public float intensity = 1f;
     }
 
     public static class RenderSettings

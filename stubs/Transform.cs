@@ -81,7 +81,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
         /// <summary>With worldPositionStays the world pose is kept, else the local values are.</summary>
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -182,29 +181,6 @@ namespace UnityEngine
                 ParentRect(out var p);
                 float w = p.width * (anchorMax.x - anchorMin.x) + sizeDelta.x, h = p.height * (anchorMax.y - anchorMin.y) + sizeDelta.y;
                 return new Rect(-pivot.x * w, -pivot.y * h, w, h);
-            }
-        }
-
-        /// <summary>Lower left corner relative to the lower left anchor.</summary>
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-            set
-            {
-                Vector2 d = value - offsetMin;
-                sizeDelta -= d;
-                anchoredPosition += Vector2.Scale(d, Vector2.one - pivot);
-            }
-        }
-        /// <summary>Upper right corner relative to the upper right anchor.</summary>
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-            set
-            {
-                Vector2 d = value - offsetMax;
-                sizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, pivot);
             }
         }
 

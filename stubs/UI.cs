@@ -11,8 +11,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => _calls.Add(call);
-        public void RemoveListener(UnityAction call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
         public void Invoke()
         {
             foreach (var call in _calls.ToArray()) call();
@@ -133,11 +131,6 @@ namespace UnityEngine.UI
 
         /// <summary>Interactable, and so is every CanvasGroup above it.</summary>
         public bool IsInteractable() => interactable && CanvasGroup.Allows(transform, false);
-
-        public void Select()
-        {
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
-        }
     }
 
     public class Button : Selectable

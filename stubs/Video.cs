@@ -53,8 +53,6 @@ namespace UnityEngine.Video
 
         public double length => clip != null ? clip.length : 0.0;
         public double time { get => _time; set => _time = Math.Clamp(value, 0.0, length); }
-        public uint width => isPrepared ? clip.width : 0u;
-        public uint height => isPrepared ? clip.height : 0u;
 
         /// <summary>Ready on a following frame (prepareCompleted), or errorReceived then when there is no clip.</summary>
         public void Prepare()
