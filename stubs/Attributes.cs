@@ -59,11 +59,4 @@ namespace UnityEngine
         public readonly string componentMenu;
         public AddComponentMenu(string menuName) { componentMenu = menuName; }
     }
-
-    /// <summary>AddComponent adds the named components first when the object lacks them.</summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class RequireComponent : Attribute
-    {
-        public Type m_Type0, m_Type1, m_Type2;
-    }
 }

@@ -169,9 +169,6 @@ namespace UnityEngine
 
         internal static Component Add(GameObject go, Type type)
         {
-            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var need in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (need != null && go.GetComponent(need) == null) Add(go, need);
             if (typeof(Transform).IsAssignableFrom(type))
                 return type == typeof(RectTransform) && !(go._transform is RectTransform) ? RectTransform.Replace(go) : go._transform;
             var c = (Component)Activator.CreateInstance(type, true);
