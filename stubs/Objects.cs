@@ -96,11 +96,6 @@ namespace UnityEngine
             foreach (var c in _components) if (c is T t && !c._dead) return t;
             return default;
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in _components) if (type.IsInstanceOfType(c) && !c._dead) return c;
-            return null;
-        }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
