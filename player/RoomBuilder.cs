@@ -3,32 +3,7 @@
 // Art is blank: every part that is seen is a renderer with a box round it, every picture a blank Sprite named for what
 // it shows. One unit is a centimetre: the ant is about 2 long and walks 3.5 a second.
 //
-// Where things stand, in the bathroom's space (y up, the floor at y = 0; x east, z north):
-//
-// | Thing                                             | x, z                              |
-// |---------------------------------------------------|-----------------------------------|
-// | The room: floor and walls (100 high)              | 0..192 x 0..132                   |
-// | The door, in the west wall (the hallway beyond)   | x 0, z 40..100                    |
-// | Its seal: the loose flap, the way under the door  | 0, 90 (the ant pushes at 2, 90)   |
-// | Slipper                                           | 18, 118                           |
-// | Woodlouse ("roll"), resting by the slipper        | 27, 106                           |
-// | Caterpillar, lying on the bristle                 | 34, 24                            |
-// | Candle, its drops of wax                          | 36, 64                            |
-// | Cotton ball, its tufts                            | 62, 12                            |
-// | Strainer (the drain), the badge under its bars    | 96, 56                            |
-// | Silverfish's paper roof, and him at his door      | 112, 4 / 112, 6.4                 |
-// | Spider, stuck by the dab of toothpaste            | 146, 16 (the dab at 147, 16.5)    |
-// | Water spot, under the basin                       | 160, 40                           |
-// | Basin cabinet (80 high)                           | 170..192 x 10..60                 |
-// | Cord (climbable), down from the basin             | 170, 50 to 150, 54 to 132, 58     |
-// | Bath (55 high)                                    | 60..192 x 100..132                |
-// | Towel (climbable), over the side of the bath      | 62..76, 99                        |
-// | Bath mat, its fringe at both ends                 | 86..130 x 84..98                  |
-// | Deck (4 high), the springtail and his cork on it  | 148..172 x 86..100                |
-// | Springtail on the deck / where he lands           | 158, 93 / 158, 80                 |
-// | The ant starts                                    | 64, 66, facing west (to the door) |
-// | The ending: under the door, to a stop in the hall | 0.5, 90 to -6, 90 to -16, 86      |
-// | ...and back inside after it                       | 8, 86, facing east                |
+// Where each thing stands, and where the ant starts: the table in README.md.
 using System.Collections.Generic;
 using AntWorld;
 using Unity.Cinemachine;

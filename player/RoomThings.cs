@@ -221,6 +221,8 @@ namespace AntWorld.Player
         static void BathMat(Parts p)
         {
             var mat = Node("Bath mat", p.bathroom, new Vector3(108f, 0f, 91f));
+            // Soft pile: the ant grips its edge and walks up onto it.
+            mat.gameObject.AddComponent<Surface>();
             Block("Mat", mat, new Vector3(0f, 0.1f, 0f), new Vector3(44f, 0.2f, 14f));
             // The fringe: a row of threads at either end of the mat.
             var places = new Vector3[12];

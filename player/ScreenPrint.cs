@@ -167,8 +167,9 @@ namespace AntWorld.Player
             if (Shows(hud.signGroup))
             {
                 var player = Live<Interactor>().FirstOrDefault();
-                string target = player != null && player.Target != null ? player.Target.name : "nothing";
-                string sign = "sign over " + target + " (" + Picture(hud.signPicture);
+                // With nothing to point at, the sign is fading where it last stood.
+                string sign = (player != null && player.Target != null ? "sign over " + player.Target.name : "sign going")
+                    + " (" + Picture(hud.signPicture);
                 if (hud.signItem != null && hud.signItem.gameObject.activeInHierarchy)
                     sign += ", offering " + Picture(hud.signItem);
                 parts.Add(sign + ")");

@@ -240,11 +240,13 @@ namespace UnityEngine.InputSystem
         /// <summary>Stand-in: presses or lets go a button (0 left, 1 right, 2 middle).</summary>
         public void SetButton(int button, bool down) => Store(button == 0 ? leftButton : button == 1 ? rightButton : middleButton, down ? 1f : 0f);
 
-        /// <summary>Stand-in: moves the pointer by delta (clamped to the screen); delta reads that for the next frame.</summary>
+        /// <summary>Stand-in: moves the pointer by delta (clamped to the screen; a locked one stays at the centre); delta
+        /// reads that for the next frame.</summary>
         public void Move(Vector2 by)
         {
             Store(delta, delta.ReadValue() + by);
-            Vector2 p = position.ReadValue() + by;
+            Vector2 p = Cursor.lockState == CursorLockMode.Locked
+                ? new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) : position.ReadValue() + by;
             Store(position, new Vector2(Mathf.Clamp(p.x, 0f, Screen.width), Mathf.Clamp(p.y, 0f, Screen.height)));
         }
 
