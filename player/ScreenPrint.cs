@@ -1,5 +1,6 @@
 // The renderer's stand-in: what the screen would show, as text. Screens (canvas groups that show) with their texts
-// and buttons, the head-up display, the bubbles, the open map, the ant, and the sounds heard since the last print.
+// and buttons, the head-up display, the bubbles, the open map, the ant (its light, the zip in its back), the camera, and
+// the sounds heard since the last print.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -255,7 +256,21 @@ namespace AntWorld.Player
                 pose += ", crouched";
             if (!ant.inputEnabled)
                 pose += ", not steered";
+            if (Live<Flashlight>().Any(f => f.isActiveAndEnabled && f.IsOn))
+                pose += ", its light on";
+            // The scene's zip is built at scale one, so the gap's scale across is how far it is open.
+            var zipper = ant.GetComponent<BackZipper>();
+            if (zipper != null && zipper.zip.gameObject.activeInHierarchy)
+                pose += string.Format(Inv, ", the zip in its back {0:0}% open", 100f * zipper.gap.localScale.x);
             _out.AppendLine(string.Format(Inv, "ant: at ({0:0.00}, {1:0.00}, {2:0.00}) facing {3:0}°, {4}", at.x, at.y, at.z, heading, pose));
+            // Where the camera stands: how far from the middle of the ant, and how many degrees above it.
+            var camera = Camera.main;
+            if (camera != null)
+            {
+                Vector3 line = camera.transform.position - ant.Centre;
+                _out.AppendLine(string.Format(Inv, "camera: {0:0.00} from the ant, {1:0}° above it", line.magnitude,
+                    Mathf.Atan2(line.y, new Vector2(line.x, line.z).magnitude) * Mathf.Rad2Deg));
+            }
         }
 
         // ---- seeing -----------------------------------------------------------------------------------
