@@ -143,6 +143,9 @@ namespace AntWorld
 
             // getting it where he wants it, and a composed look about it
             yield return Over(0.3f, t => { _settle = settle * (1 - t); _turn = Mathf.LerpAngle(turn, 0, t); _startle = _pop = _grumble = 0; pillow.localScale = Vector3.one * Ease.OutBack(t, 1.4f); });
+            // The shortest way back from past half a turn ends at a full 360, which Pose would apply
+            // to every ring.
+            _turn = 0;
 
             // and how he kneads it depends on what it's made of
             if (stage == OnCotton)

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace AntWorld
@@ -84,10 +85,28 @@ namespace AntWorld
         IEnumerator Run(IEnumerator act)
         {
             _acts++;
-            // The finally lowers the count even if the act is stopped or throws, so Busy cannot
-            // stick on.
-            try { yield return act; }
-            finally { _acts--; }
+            // Unity runs no finally when a coroutine throws or is stopped, so the act, and each
+            // scene it waits on, is stepped here: one that throws ends the act, and Busy cannot
+            // stick on. OnDisable clears the count when the coroutines stop.
+            var steps = new Stack<IEnumerator>();
+            steps.Push(act);
+            while (steps.Count > 0)
+            {
+                IEnumerator step = steps.Peek();
+                bool more;
+                try { more = step.MoveNext(); }
+                catch (System.Exception e) { Debug.LogException(e); break; }
+                if (!more) steps.Pop();
+                else if (step.Current is IEnumerator inner) steps.Push(inner);
+                else yield return step.Current;
+            }
+            _acts--;
+        }
+
+        void OnDisable()
+        {
+            // Deactivated, the object's coroutines stop, and its acts with them.
+            if (!gameObject.activeInHierarchy) _acts = 0;
         }
 
         // ---- what to do when one of these has just happened -----------------------------------------

@@ -176,7 +176,7 @@ namespace AntWorld
             // The previous worn item vanishes instantly, while the new one grows in.
             Remove();
             PutOn(kind);
-            StartCoroutine(Resize(_equipped.transform, 0f, 1f, appearTime));
+            _growing = StartCoroutine(Resize(_equipped.transform, 0f, 1f, appearTime));
             Changed?.Invoke();
         }
 
@@ -192,9 +192,11 @@ namespace AntWorld
             Carry(_equippedKind.place, false);
             _equipped = null;
             _equippedKind = null;
-            // Stops the shrinking copy's own updates while it vanishes.
+            // Stops the shrinking copy's own updates while it vanishes, and its growing in: it
+            // shrinks from the size it has got to.
             worn.enabled = false;
-            StartCoroutine(Resize(worn.transform, 1f, 0f, vanishTime, thenRemove: true));
+            if (_growing != null) StopCoroutine(_growing);
+            StartCoroutine(Resize(worn.transform, worn.transform.localScale.x, 0f, vanishTime, thenRemove: true));
             Changed?.Invoke();
         }
 
@@ -226,7 +228,7 @@ namespace AntWorld
             Drop(with);
             Add(made);
             PutOn(made);
-            StartCoroutine(Resize(_equipped.transform, 0f, 1f, appearTime));
+            _growing = StartCoroutine(Resize(_equipped.transform, 0f, 1f, appearTime));
             Changed?.Invoke();
             // Raised after Changed, so listeners see the updated lists.
             Made?.Invoke(made);
@@ -406,5 +408,8 @@ namespace AntWorld
         private readonly Dictionary<Item, int> _counts = new();
         private Item _equipped;
         private Item _equippedKind;
+
+        /// <summary>The worn item growing in, stopped if it comes off before it is full size.</summary>
+        private Coroutine _growing;
     }
 }

@@ -41,6 +41,19 @@ namespace AntWorld.Tests
             return screen;
         }
 
+        /// <summary>An act whose scene fails half way.</summary>
+        static System.Collections.IEnumerator Breaks()
+        {
+            yield return null;
+            yield return Fails();
+        }
+
+        static System.Collections.IEnumerator Fails()
+        {
+            yield return null;
+            throw new InvalidOperationException("the act fails");
+        }
+
         static Source SourceNamed(string name) => StandIn.All<Source>().First(s => s.name == name);
 
         static void Wear(string id)
@@ -74,6 +87,18 @@ namespace AntWorld.Tests
             Wear("cotton");
             game.Frames(0.3f);
             Assert.Contains("sign over Cotton ball (controller, left button, offering cotton)", game.Do("screen"));
+
+            // An act stopped half way, the ant put away and back, or one that throws, leaves the ant free to use things.
+            game.Do("pad west");
+            game.Frames(0.1f);
+            player.gameObject.SetActive(false);
+            player.gameObject.SetActive(true);
+            game.Frames(0.1f);
+            Assert.False(player.Busy);
+            player.Do(Breaks());
+            game.Frames(0.1f);
+            Assert.False(player.Busy);
+            Assert.Contains("sign over Cotton ball", game.Do("screen"));
 
             // Nothing near: the press goes to what the ant has on.
             Wear("flashlight");
@@ -183,9 +208,15 @@ namespace AntWorld.Tests
             var inventory = Play.Find<Inventory>();
             Assert.Contains("sign over Caterpillar (mouse, left button, offering cotton)", game.Do("screen"));
 
+            // Offered while his idle turn has passed half way round, and he still sleeps with his rings untwisted.
+            var rest = caterpillar.rings.Select(r => r.localRotation).ToArray();
+            for (float t = 0f; t < 8f && Quaternion.Angle(caterpillar.rings[1].localRotation, rest[1]) < 170f; t += Game.Step)
+                game.Frames(Game.Step);
             game.Do("click");
             Assert.Contains("got bristle", Until(game, "got bristle", 8f));
             Assert.Contains("Caterpillar): sleeping", Until(game, "Caterpillar): sleeping", 1f));
+            for (int i = 1; i < rest.Length; i++)
+                Assert.True(Quaternion.Angle(caterpillar.rings[i].localRotation, rest[i]) < 1f);
             Assert.Equal(Caterpillar.OnCotton, Play.Find<Story>()["caterpillar"]);
             Assert.Equal(1, inventory.Count("bristle"));
             Assert.Equal(0, inventory.Count("cotton"));
