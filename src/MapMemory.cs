@@ -36,17 +36,17 @@ namespace AntWorld
         /// One byte per floor cell, Wide times High (128 × 88 = 11264), row by row from the map's
         /// lower edge; 0 is unwalked and 255 fully walked.
         /// </summary>
-        private readonly byte[] _walked = new byte[11264];
+        private readonly byte[] _walked = new byte[Wide * High];
         private readonly Collider[] _near = new Collider[256];
         /// <summary>
         /// Children with no collider at all, kept with the box round their renderers, so they can
         /// still be seen by distance.
         /// </summary>
-        private readonly List<ValueTuple<int, Bounds>> _untouchable = new List<ValueTuple<int, Bounds>>();
+        private readonly List<(int number, Bounds box)> _untouchable = new List<(int number, Bounds box)>();
         /// <summary>
         /// Each task place: its interactable, its index there, and the story mark it is kept under.
         /// </summary>
-        private readonly List<ValueTuple<Interactable, int, string>> _spots = new List<ValueTuple<Interactable, int, string>>();
+        private readonly List<(Interactable thing, int spot, string mark)> _spots = new List<(Interactable thing, int spot, string mark)>();
         /// <summary>
         /// The Interactable.All count the spot list was built for; -1 forces a first build.
         /// </summary>
@@ -62,17 +62,7 @@ namespace AntWorld
         {
             get
             {
-                bool flag = _seen == null;
-                int result;
-                if (flag)
-                {
-                    result = 0;
-                }
-                else
-                {
-                    result = _seen.Length - 1;
-                }
-                return result;
+                return _seen == null ? 0 : _seen.Length - 1;
             }
         }
         public byte[] Walked
@@ -92,37 +82,34 @@ namespace AntWorld
         /// </summary>
         private void Learn()
         {
-            bool flag = _seen != null;
-            if (!flag)
+            if (_seen == null)
             {
                 int childCount = this.room != null ? this.room.childCount : 0;
                 this._names = new string[childCount + 1];
                 this._seen = new bool[childCount + 1];
-                Dictionary<string, int> dictionary = new Dictionary<string, int>();
+                Dictionary<string, int> namesakes = new Dictionary<string, int>();
                 for (int j = 1; j <= childCount; j++)
                 {
                     Transform child = this.room.GetChild(j - 1);
-                    int num;
-                    dictionary.TryGetValue(child.name, out num);
-                    dictionary[child.name] = num + 1;
+                    int before;
+                    namesakes.TryGetValue(child.name, out before);
+                    namesakes[child.name] = before + 1;
                     // A repeated name gets its place among its namesakes added, e.g. a third
                     // "Leaf" becomes "Leaf 3", so that saved names stay unique.
-                    this._names[j] = ((num != 0) ? (child.name + " " + (num + 1).ToString()) : child.name);
-                    bool flag3 = child.GetComponentInChildren<Collider>() != null;
-                    if (!flag3)
+                    this._names[j] = before != 0 ? child.name + " " + (before + 1) : child.name;
+                    if (child.GetComponentInChildren<Collider>() == null)
                     {
-                        Renderer[] componentsInChildren = child.GetComponentsInChildren<Renderer>();
-                        bool flag4 = componentsInChildren.Length == 0;
-                        if (!flag4)
+                        Renderer[] renderers = child.GetComponentsInChildren<Renderer>();
+                        if (renderers.Length != 0)
                         {
                             // Starts from the first renderer's box rather than an empty one, which
                             // would keep the world origin inside.
-                            Bounds bounds = componentsInChildren[0].bounds;
-                            foreach (Renderer renderer in componentsInChildren)
+                            Bounds bounds = renderers[0].bounds;
+                            foreach (Renderer renderer in renderers)
                             {
                                 bounds.Encapsulate(renderer.bounds);
                             }
-                            this._untouchable.Add(new ValueTuple<int, Bounds>(j, bounds));
+                            this._untouchable.Add((j, bounds));
                         }
                     }
                 }
@@ -130,8 +117,7 @@ namespace AntWorld
         }
         private void Update()
         {
-            bool flag = this.ant == null || Time.time < this._nextLook;
-            if (!flag)
+            if (this.ant != null && Time.time >= this._nextLook)
             {
                 this._nextLook = Time.time + this.lookEvery;
                 this.Look();
@@ -149,30 +135,26 @@ namespace AntWorld
             this.Learn();
             Vector3 centre = this.ant.Centre;
             // Fills at most 256 colliders; more than that in reach are left for a later look.
-            int num = Physics.OverlapSphereNonAlloc(centre, this.thingReach, this._near, -1, QueryTriggerInteraction.Ignore);
-            for (int i = 0; i < num; i++)
+            int found = Physics.OverlapSphereNonAlloc(centre, this.thingReach, this._near, Physics.AllLayers, QueryTriggerInteraction.Ignore);
+            for (int i = 0; i < found; i++)
             {
-                Transform parent = this._near[i].transform;
+                Transform thing = this._near[i].transform;
                 // Climbs to the direct child of the room; a collider outside the room climbs to
                 // null and is skipped.
-                while (parent != null && parent.parent != this.room)
+                while (thing != null && thing.parent != this.room)
                 {
-                    parent = parent.parent;
+                    thing = thing.parent;
                 }
-                bool flag = parent != null;
-                if (flag)
+                if (thing != null)
                 {
-                    this.See(parent.GetSiblingIndex() + 1);
+                    this.See(thing.GetSiblingIndex() + 1);
                 }
             }
-            foreach (ValueTuple<int, Bounds> valueTuple in this._untouchable)
+            foreach ((int number, Bounds box) in this._untouchable)
             {
-                int item = valueTuple.Item1;
-                Bounds item2 = valueTuple.Item2;
-                bool flag2 = item2.SqrDistance(centre) < this.thingReach * this.thingReach;
-                if (flag2)
+                if (box.SqrDistance(centre) < this.thingReach * this.thingReach)
                 {
-                    this.See(item);
+                    this.See(number);
                 }
             }
             this.Walk(centre);
@@ -180,50 +162,44 @@ namespace AntWorld
         }
         private void See(int number)
         {
-            bool flag = number <= 0 || number >= this._seen.Length || this._seen[number];
-            if (!flag)
+            if (number > 0 && number < this._seen.Length && !this._seen[number])
             {
                 this._seen[number] = true;
-                int changes = this.Changes;
-                this.Changes = changes + 1;
+                this.Changes++;
             }
         }
         private void Walk(Vector3 place)
         {
-            bool flag = this.area.width <= 0f || this.area.height <= 0f;
-            if (!flag)
+            if (this.area.width > 0f && this.area.height > 0f)
             {
                 // Cells are square, sized by the width alone: a 256 wide area gives 2 units per
                 // cell and a floorReach of 12 covers 6 cells.
-                float meters = this.area.width / 128f;
-                float sell = (place.x - this.area.x) / meters;
-                float cell = (place.z - this.area.y) / meters;
-                float num = this.floorReach / meters;
-                bool flag2 = false;
-                for (int i = Mathf.Max(0, Mathf.FloorToInt(cell - num)); i <= Mathf.Min(87, Mathf.CeilToInt(cell + num)); i++)
+                float cellSize = this.area.width / Wide;
+                float column = (place.x - this.area.x) / cellSize;
+                float row = (place.z - this.area.y) / cellSize;
+                float reach = this.floorReach / cellSize;
+                bool changed = false;
+                for (int i = Mathf.Max(0, Mathf.FloorToInt(row - reach)); i <= Mathf.Min(High - 1, Mathf.CeilToInt(row + reach)); i++)
                 {
-                    for (int j = Mathf.Max(0, Mathf.FloorToInt(sell - num)); j <= Mathf.Min(127, Mathf.CeilToInt(sell + num)); j++)
+                    for (int j = Mathf.Max(0, Mathf.FloorToInt(column - reach)); j <= Mathf.Min(Wide - 1, Mathf.CeilToInt(column + reach)); j++)
                     {
-                        float num2 = Mathf.Sqrt(((float)j + 0.5f - sell) * ((float)j + 0.5f - sell) + ((float)i + 0.5f - cell) * ((float)i + 0.5f - cell));
+                        float away = Mathf.Sqrt((j + 0.5f - column) * (j + 0.5f - column) + (i + 0.5f - row) * (i + 0.5f - row));
                         // Full strength out to about 55% of the reach and fading to 0 at its edge;
                         // at half the reach, (1 − 0.5) × 2.2 = 1.1 clamps to 255.
-                        byte b = (byte)Mathf.RoundToInt(Mathf.Clamp01((1f - num2 / num) * 2.2f) * 255f);
-                        int num3 = i * 128 + j;
+                        byte strength = (byte)Mathf.RoundToInt(Mathf.Clamp01((1f - away / reach) * 2.2f) * 255f);
+                        int cell = i * Wide + j;
                         // Cells only ever grow brighter, so walking past the rim of a covered area
                         // never dims it.
-                        bool flag3 = b > this._walked[num3];
-                        if (flag3)
+                        if (strength > this._walked[cell])
                         {
-                            this._walked[num3] = b;
-                            flag2 = true;
+                            this._walked[cell] = strength;
+                            changed = true;
                         }
                     }
                 }
-                bool flag4 = flag2;
-                if (flag4)
+                if (changed)
                 {
-                    int changes = this.Changes;
-                    this.Changes = changes + 1;
+                    this.Changes++;
                 }
             }
         }
@@ -242,24 +218,21 @@ namespace AntWorld
             {
                 this._walked[j] = byte.MaxValue;
             }
-            bool flag = this.story != null;
-            if (flag)
+            if (this.story != null)
             {
                 this.ListSpots();
                 for (int k = 0; k < this._spots.Count; k++)
                 {
-                    this.story[this._spots[k].Item3] = 1;
+                    this.story[this._spots[k].mark] = 1;
                 }
             }
-            int changes = this.Changes;
-            this.Changes = changes + 1;
+            this.Changes++;
         }
         private void ListSpots()
         {
             // Rebuilt only when the number of interactables changes; a swap that keeps the count
             // keeps the old list.
-            bool flag = this._spotsListedFor == Interactable.All.Count;
-            if (!flag)
+            if (this._spotsListedFor != Interactable.All.Count)
             {
                 this._spotsListedFor = Interactable.All.Count;
                 this._spots.Clear();
@@ -267,45 +240,36 @@ namespace AntWorld
                 {
                     for (int i = 0; i < interactable.Spots; i++)
                     {
-                        this._spots.Add(new ValueTuple<Interactable, int, string>(interactable, i, "seen." + interactable.name + "." + i.ToString()));
+                        this._spots.Add((interactable, i, "seen." + interactable.name + "." + i));
                     }
                 }
             }
         }
         private void SeeSpots(Vector3 place)
         {
-            bool flag = this.story == null;
-            if (!flag)
+            if (this.story != null)
             {
                 this.ListSpots();
                 bool changed = false;
                 for (int i = 0; i < this._spots.Count; i++)
                 {
-                    ValueTuple<Interactable, int, string> valueTuple = this._spots[i];
-                    Interactable item = valueTuple.Item1;
-                    int item2 = valueTuple.Item2;
-                    string item3 = valueTuple.Item3;
-                    bool flag2 = item == null;
-                    if (!flag2)
+                    (Interactable thing, int spot, string mark) = this._spots[i];
+                    if (thing != null)
                     {
                         // A place already marked is not measured again.
-                        bool flag3 = this.story[item3] != 0;
-                        if (!flag3)
+                        if (this.story[mark] == 0)
                         {
-                            bool flag4 = item.SpotAway(item2, place) > this.spotReach;
-                            if (!flag4)
+                            if (thing.SpotAway(spot, place) <= this.spotReach)
                             {
-                                this.story[item3] = 1;
+                                this.story[mark] = 1;
                                 changed = true;
                             }
                         }
                     }
                 }
-                bool flag5 = changed;
-                if (flag5)
+                if (changed)
                 {
-                    int changes = this.Changes;
-                    this.Changes = changes + 1;
+                    this.Changes++;
                 }
             }
         }
@@ -315,20 +279,15 @@ namespace AntWorld
         /// </summary>
         public void ThingsToDo(List<Vector3> into)
         {
-            bool flag = this.story == null;
-            if (!flag)
+            if (this.story != null)
             {
                 this.ListSpots();
                 for (int i = 0; i < this._spots.Count; i++)
                 {
-                    ValueTuple<Interactable, int, string> valueTuple = this._spots[i];
-                    Interactable item = valueTuple.Item1;
-                    int item2 = valueTuple.Item2;
-                    string item3 = valueTuple.Item3;
-                    bool flag2 = item != null && this.story[item3] != 0 && item.SpotOpen(item2);
-                    if (flag2)
+                    (Interactable thing, int spot, string mark) = this._spots[i];
+                    if (thing != null && this.story[mark] != 0 && thing.SpotOpen(spot))
                     {
-                        into.Add(item.Spot(item2));
+                        into.Add(thing.Spot(spot));
                     }
                 }
             }
@@ -339,8 +298,7 @@ namespace AntWorld
             List<string> list = new List<string>();
             for (int i = 1; i < this._seen.Length; i++)
             {
-                bool flag = this._seen[i];
-                if (flag)
+                if (this._seen[i])
                 {
                     list.Add(this._names[i]);
                 }
@@ -360,29 +318,25 @@ namespace AntWorld
             this.Learn();
             Array.Clear(this._seen, 0, this._seen.Length);
             Array.Clear(this._walked, 0, this._walked.Length);
-            bool flag = names != null;
-            if (flag)
+            if (names != null)
             {
-                foreach (string value in names)
+                foreach (string name in names)
                 {
-                    int num = Array.IndexOf<string>(this._names, value);
-                    bool flag2 = num > 0;
-                    if (flag2)
+                    int number = Array.IndexOf(this._names, name);
+                    if (number > 0)
                     {
-                        this._seen[num] = true;
+                        this._seen[number] = true;
                     }
                 }
             }
-            bool flag3 = !string.IsNullOrEmpty(walked);
-            if (flag3)
+            if (!string.IsNullOrEmpty(walked))
             {
                 try
                 {
-                    byte[] array = Convert.FromBase64String(walked);
-                    bool flag4 = array.Length == this._walked.Length;
-                    if (flag4)
+                    byte[] bytes = Convert.FromBase64String(walked);
+                    if (bytes.Length == this._walked.Length)
                     {
-                        Array.Copy(array, this._walked, array.Length);
+                        Array.Copy(bytes, this._walked, bytes.Length);
                     }
                 }
                 catch (FormatException)
@@ -390,20 +344,14 @@ namespace AntWorld
                     Debug.LogWarning("AntWorld: could not read the walked part of the map from the saved game.");
                 }
             }
-            bool flag5 = this.ant != null;
-            if (flag5)
+            if (this.ant != null)
             {
                 // Looks once at once, so the ant's current surroundings count straight after
                 // loading.
                 this.Look();
             }
-            int changes = this.Changes;
-            this.Changes = changes + 1;
-            Action restored = this.Restored;
-            if (restored != null)
-            {
-                restored();
-            }
+            this.Changes++;
+            this.Restored?.Invoke();
         }
     }
 }
