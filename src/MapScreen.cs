@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -90,42 +89,34 @@ namespace AntWorld
             };
             // Same size and layout as MapMemory.Walked, so its bytes can be copied in directly;
             // bilinear smooths the cell edges.
-            this._walked = new Texture2D(128, 88, TextureFormat.R8, false, linear: true)
+            this._walked = new Texture2D(MapMemory.Wide, MapMemory.High, TextureFormat.R8, false, linear: true)
             {
                 filterMode = FilterMode.Bilinear,
                 wrapMode = TextureWrapMode.Clamp
             };
             this._material.SetTexture(MapScreen.KnownPicture, this._known);
             this._material.SetTexture(MapScreen.WalkedPicture, this._walked);
-            bool flag = this.memory != null;
-            if (flag)
+            if (this.memory != null)
             {
-                this.memory.Restored += new Action(this.OnRestored);
+                this.memory.Restored += this.OnRestored;
             }
-            Controls.Changed += new Action(this.Tell);
+            Controls.Changed += this.Tell;
             this.Tell();
-            CanvasGroup canvasGroup = this.group;
-            bool flag2 = false;
-            this.group.blocksRaycasts = flag2;
-            canvasGroup.interactable = flag2;
+            this.group.interactable = this.group.blocksRaycasts = false;
             for (int i = 0; i < this.faces.Length; i++)
             {
                 // Copied per turn so each button's listener asks for its own face.
                 int number = i;
-                Button component = this.faces[i].GetComponent<Button>();
-                bool flag3 = component != null;
-                if (flag3)
+                Button button = this.faces[i].GetComponent<Button>();
+                if (button != null)
                 {
-                    component.onClick.AddListener(delegate ()
-                    {
-                        this.Ask(number);
-                    });
+                    button.onClick.AddListener(() => this.Ask(number));
                 }
                 this.faces[i].gameObject.SetActive(false);
             }
-            foreach (RectTransform rectTransform in this.dots)
+            foreach (RectTransform dot in this.dots)
             {
-                rectTransform.gameObject.SetActive(false);
+                dot.gameObject.SetActive(false);
             }
             this.ShowAllSeen();
             this.Place();
@@ -133,24 +124,20 @@ namespace AntWorld
 
         private void OnDestroy()
         {
-            Controls.Changed -= new Action(this.Tell);
-            bool flag = this.memory != null;
-            if (flag)
+            Controls.Changed -= this.Tell;
+            if (this.memory != null)
             {
-                this.memory.Restored -= new Action(this.OnRestored);
+                this.memory.Restored -= this.OnRestored;
             }
-            bool flag2 = this._material != null;
-            if (flag2)
+            if (this._material != null)
             {
                 UnityEngine.Object.Destroy(this._material);
             }
-            bool flag3 = this._known != null;
-            if (flag3)
+            if (this._known != null)
             {
                 UnityEngine.Object.Destroy(this._known);
             }
-            bool flag4 = this._walked != null;
-            if (flag4)
+            if (this._walked != null)
             {
                 UnityEngine.Object.Destroy(this._walked);
             }
@@ -158,8 +145,7 @@ namespace AntWorld
 
         private void Tell()
         {
-            bool flag = this.hint != null;
-            if (flag)
+            if (this.hint != null)
             {
                 this.hint.text = (Controls.Pad ? string.Format(this.padHint, Controls.Back) : this.keysHint);
             }
@@ -167,25 +153,22 @@ namespace AntWorld
 
         private void KeepOneChosen()
         {
-            EventSystem current = EventSystem.current;
-            bool flag = current == null || !Controls.Pad;
-            if (!flag)
+            EventSystem events = EventSystem.current;
+            if (events != null && Controls.Pad)
             {
-                GameObject currentSelectedGameObject = current.currentSelectedGameObject;
-                foreach (RectTransform rectTransform in this.faces)
+                GameObject chosen = events.currentSelectedGameObject;
+                foreach (RectTransform face in this.faces)
                 {
-                    bool flag4 = rectTransform.gameObject.activeSelf && rectTransform.gameObject == currentSelectedGameObject;
-                    if (flag4)
+                    if (face.gameObject.activeSelf && face.gameObject == chosen)
                     {
                         return;
                     }
                 }
-                foreach (RectTransform rectTransform2 in this.faces)
+                foreach (RectTransform face in this.faces)
                 {
-                    bool activeSelf = rectTransform2.gameObject.activeSelf;
-                    if (activeSelf)
+                    if (face.gameObject.activeSelf)
                     {
-                        current.SetSelectedGameObject(rectTransform2.gameObject);
+                        events.SetSelectedGameObject(face.gameObject);
                         return;
                     }
                 }
@@ -212,14 +195,10 @@ namespace AntWorld
 
         public void Open()
         {
-            bool isOpen = this.IsOpen;
-            if (!isOpen)
+            if (!this.IsOpen)
             {
                 this.IsOpen = true;
-                CanvasGroup canvasGroup = this.group;
-                bool flag = true;
-                this.group.blocksRaycasts = flag;
-                canvasGroup.interactable = flag;
+                this.group.interactable = this.group.blocksRaycasts = true;
                 this._asked = -1;
                 this.SendWalked();
                 this.QueueNewFinds();
@@ -230,28 +209,22 @@ namespace AntWorld
 
         public void Close()
         {
-            bool flag = !this.IsOpen;
-            if (!flag)
+            if (this.IsOpen)
             {
                 this.IsOpen = false;
-                CanvasGroup canvasGroup = this.group;
-                bool flag2 = false;
-                this.group.blocksRaycasts = flag2;
-                canvasGroup.interactable = flag2;
-                bool flag3 = this.bubbles != null;
-                if (flag3)
+                this.group.interactable = this.group.blocksRaycasts = false;
+                if (this.bubbles != null)
                 {
                     this.bubbles.Hide();
                 }
-                bool flag4 = EventSystem.current != null;
-                if (flag4)
+                if (EventSystem.current != null)
                 {
                     EventSystem.current.SetSelectedGameObject(null);
                 }
                 // Unfinished draw-ins jump to full on close, so none are replayed next time.
-                foreach (int item in this._waiting)
+                foreach (int number in this._waiting)
                 {
-                    this._shown[item] = byte.MaxValue;
+                    this._shown[number] = byte.MaxValue;
                 }
                 this._waiting.Clear();
                 this._started.Clear();
@@ -261,20 +234,17 @@ namespace AntWorld
 
         private void Update()
         {
-            bool flag = !Mathf.Approximately(this._progress, this.IsOpen ? 1f : 0f);
-            if (flag)
+            if (!Mathf.Approximately(this._progress, this.IsOpen ? 1f : 0f))
             {
                 // Frame time is capped at 0.05 s so a hitch does not jump the slide; times below
                 // 0.01 s are raised to that.
-                float num = Mathf.Min(Time.unscaledDeltaTime, 0.05f) / Mathf.Max(this.IsOpen ? this.openTime : this.closeTime, 0.01f);
-                this._progress = Mathf.MoveTowards(this._progress, this.IsOpen ? 1f : 0f, num);
+                float step = Mathf.Min(Time.unscaledDeltaTime, 0.05f) / Mathf.Max(this.IsOpen ? this.openTime : this.closeTime, 0.01f);
+                this._progress = Mathf.MoveTowards(this._progress, this.IsOpen ? 1f : 0f, step);
                 this.Place();
             }
-            bool flag2 = !this.IsOpen;
-            if (!flag2)
+            if (this.IsOpen)
             {
-                bool flag3 = this.memory != null && this.memory.Changes != this._changesSeen;
-                if (flag3)
+                if (this.memory != null && this.memory.Changes != this._changesSeen)
                 {
                     this.SendWalked();
                     this.QueueNewFinds();
@@ -284,15 +254,13 @@ namespace AntWorld
                 this.ShowFaces();
                 this.ShowDots();
                 this.KeepOneChosen();
-                EventSystem current = EventSystem.current;
-                GameObject gameObject = (Controls.Pad && current != null) ? current.currentSelectedGameObject : null;
-                RectTransform[] array = this.faces;
-                for (int i = 0; i < array.Length; i++)
+                EventSystem events = EventSystem.current;
+                GameObject chosen = (Controls.Pad && events != null) ? events.currentSelectedGameObject : null;
+                foreach (RectTransform face in this.faces)
                 {
-                    RectTransform rectTransform = array[i];
                     // The pad-selected face is drawn a quarter larger.
-                    float d = (rectTransform.gameObject == gameObject) ? 1.25f : 1f;
-                    rectTransform.localScale = new Vector3(d, d, 1f);
+                    float scale = (face.gameObject == chosen) ? 1.25f : 1f;
+                    face.localScale = new Vector3(scale, scale, 1f);
                 }
             }
         }
@@ -302,11 +270,10 @@ namespace AntWorld
             // Opening overshoots a little and settles; closing speeds up as it leaves.
             float t = this.IsOpen ? Ease.OutBack(this._progress, 0.6f) : (this._progress * this._progress);
             // Off-screen by the 1150 units of Away above its home when progress is 0.
-            this.sheet.anchoredPosition = this._home + Vector2.up * (1150f * (1f - t));
+            this.sheet.anchoredPosition = this._home + Vector2.up * (Away * (1f - t));
             // Fully hidden only at rest closed, never faded.
             this.group.alpha = ((this._progress > 0f) ? 1f : 0f);
-            bool flag = this.veil != null;
-            if (flag)
+            if (this.veil != null)
             {
                 Color color = this.veil.color;
                 color.a = this.veilStrength * this._progress;
@@ -316,36 +283,31 @@ namespace AntWorld
 
         private void QueueNewFinds()
         {
-            bool flag = this.memory == null;
-            if (!flag)
+            if (this.memory != null)
             {
                 this._changesSeen = this.memory.Changes;
-                int count = this._waiting.Count;
+                int waitingBefore = this._waiting.Count;
                 for (int i = 1; i <= this.memory.Count; i++)
                 {
-                    bool flag2 = i >= this._shown.Length;
-                    if (flag2)
+                    if (i >= this._shown.Length)
                     {
                         break;
                     }
-                    bool flag3 = this.memory.HasSeen(i) && this._shown[i] == 0 && !this._waiting.Contains(i);
-                    if (flag3)
+                    if (this.memory.HasSeen(i) && this._shown[i] == 0 && !this._waiting.Contains(i))
                     {
                         this._waiting.Add(i);
                     }
                 }
-                bool flag4 = this._waiting.Count == count;
-                if (!flag4)
+                if (this._waiting.Count != waitingBefore)
                 {
-                    bool flag5 = count == 0;
-                    if (flag5)
+                    if (waitingBefore == 0)
                     {
                         // The first new find waits until the sheet has finished sliding in.
                         this._drawFrom = Time.unscaledTime + Mathf.Max(0f, (1f - this._progress) * this.openTime);
                     }
                     // Gaps shrink with many finds so all have started within about 2.5 s, e.g. 50
                     // finds at 0.05 s each.
-                    this._gap = Mathf.Min(this.drawInGap, 2.5f / (float)this._waiting.Count);
+                    this._gap = Mathf.Min(this.drawInGap, 2.5f / this._waiting.Count);
                     while (this._started.Count < this._waiting.Count)
                     {
                         // Each find starts one gap after the one before; finds already waiting
@@ -358,30 +320,26 @@ namespace AntWorld
 
         private void DrawIn()
         {
-            bool flag = this._waiting.Count == 0;
-            if (!flag)
+            if (this._waiting.Count != 0)
             {
                 bool changed = false;
                 // Walks backward so removing a finished entry does not skip the next.
                 for (int i = this._waiting.Count - 1; i >= 0; i--)
                 {
-                    float num = Mathf.Clamp01((Time.unscaledTime - this._started[i]) / Mathf.Max(this.drawInTime, 0.01f));
-                    byte b = (byte)Mathf.RoundToInt(num * 255f);
-                    bool flag2 = b != this._shown[this._waiting[i]];
-                    if (flag2)
+                    float drawn = Mathf.Clamp01((Time.unscaledTime - this._started[i]) / Mathf.Max(this.drawInTime, 0.01f));
+                    byte shade = (byte)Mathf.RoundToInt(drawn * 255f);
+                    if (shade != this._shown[this._waiting[i]])
                     {
-                        this._shown[this._waiting[i]] = b;
+                        this._shown[this._waiting[i]] = shade;
                         changed = true;
                     }
-                    bool flag3 = num >= 1f;
-                    if (flag3)
+                    if (drawn >= 1f)
                     {
                         this._waiting.RemoveAt(i);
                         this._started.RemoveAt(i);
                     }
                 }
-                bool flag4 = changed;
-                if (flag4)
+                if (changed)
                 {
                     this.SendKnown();
                 }
@@ -390,8 +348,7 @@ namespace AntWorld
 
         private void SendKnown()
         {
-            bool flag = this._known == null;
-            if (!flag)
+            if (this._known != null)
             {
                 this._known.SetPixelData(this._shown, 0, 0);
                 this._known.Apply(false, false);
@@ -400,8 +357,7 @@ namespace AntWorld
 
         private void SendWalked()
         {
-            bool flag = this._walked == null || this.memory == null;
-            if (!flag)
+            if (this._walked != null && this.memory != null)
             {
                 // Recorded here as well, since the bytes just sent are up to date with this change
                 // count.
@@ -413,24 +369,20 @@ namespace AntWorld
 
         private void ShowFaces()
         {
-            bool flag = this.memory == null || this.memory.area.width <= 0f;
-            if (!flag)
+            if (this.memory != null && this.memory.area.width > 0f)
             {
                 for (int i = 0; i < this.creatures.Length && i < this.faces.Length; i++)
                 {
                     Creature creature = this.creatures[i];
-                    bool flag2 = creature != null && creature.Met;
-                    bool flag3 = this.faces[i].gameObject.activeSelf != flag2;
-                    if (flag3)
+                    bool met = creature != null && creature.Met;
+                    if (this.faces[i].gameObject.activeSelf != met)
                     {
-                        this.faces[i].gameObject.SetActive(flag2);
+                        this.faces[i].gameObject.SetActive(met);
                     }
-                    bool flag4 = flag2;
-                    if (flag4)
+                    if (met)
                     {
                         this.faces[i].anchoredPosition = this.OnPaper(creature.transform.position);
-                        bool flag5 = i < this.ticks.Length && this.ticks[i] != null;
-                        if (flag5)
+                        if (i < this.ticks.Length && this.ticks[i] != null)
                         {
                             this.ticks[i].enabled = creature.Content;
                         }
@@ -442,21 +394,18 @@ namespace AntWorld
         private void ShowDots()
         {
             this._toDo.Clear();
-            bool flag = this.memory != null && this.memory.area.width > 0f;
-            if (flag)
+            if (this.memory != null && this.memory.area.width > 0f)
             {
                 this.memory.ThingsToDo(this._toDo);
             }
             for (int i = 0; i < this.dots.Length; i++)
             {
-                bool flag2 = i < this._toDo.Count;
-                bool flag3 = this.dots[i].gameObject.activeSelf != flag2;
-                if (flag3)
+                bool toDo = i < this._toDo.Count;
+                if (this.dots[i].gameObject.activeSelf != toDo)
                 {
-                    this.dots[i].gameObject.SetActive(flag2);
+                    this.dots[i].gameObject.SetActive(toDo);
                 }
-                bool flag4 = flag2;
-                if (flag4)
+                if (toDo)
                 {
                     this.dots[i].anchoredPosition = this.OnPaper(this._toDo[i]);
                 }
@@ -465,19 +414,16 @@ namespace AntWorld
 
         public void Ask(int number)
         {
-            bool flag = !this.IsOpen || this.bubbles == null || number < 0 || number >= this.creatures.Length || this.creatures[number] == null;
-            if (!flag)
+            if (this.IsOpen && this.bubbles != null && number >= 0 && number < this.creatures.Length && this.creatures[number] != null)
             {
-                bool flag2 = EventSystem.current != null && !Controls.Pad;
-                if (flag2)
+                if (EventSystem.current != null && !Controls.Pad)
                 {
                     EventSystem.current.SetSelectedGameObject(null);
                 }
                 Bubble lastBubble = this.creatures[number].LastBubble;
                 // Asking the same creature again while its bubble shows, or one with nothing said,
                 // hides it.
-                bool flag3 = lastBubble == null || (this._asked == number && this.bubbles.Showing != null);
-                if (flag3)
+                if (lastBubble == null || (this._asked == number && this.bubbles.Showing != null))
                 {
                     this.bubbles.Hide();
                     this._asked = -1;
@@ -486,8 +432,8 @@ namespace AntWorld
                 {
                     this._asked = number;
                     // The bubble is pinned 26 units above the face, in the bubble frame's space.
-                    Vector2 b = this.bubbles.frame.InverseTransformPoint(this.faces[number].position);
-                    this.bubbles.Pin(b + new Vector2(0f, 26f), lastBubble);
+                    Vector2 face = this.bubbles.frame.InverseTransformPoint(this.faces[number].position);
+                    this.bubbles.Pin(face + new Vector2(0f, 26f), lastBubble);
                 }
             }
         }
@@ -502,17 +448,15 @@ namespace AntWorld
 
         private void MoveMark()
         {
-            bool flag = this.mark == null || this.ant == null || this.memory == null || this.memory.area.width <= 0f;
-            if (!flag)
+            if (this.mark != null && this.ant != null && this.memory != null && this.memory.area.width > 0f)
             {
                 this.mark.anchoredPosition = this.OnPaper(this.ant.Centre);
                 Vector3 forward = this.ant.transform.forward;
                 // Keeps the last heading when the ant faces nearly straight up or down (flat
                 // length under 0.2), where the angle would be unsteady.
-                bool flag2 = forward.x * forward.x + forward.z * forward.z > 0.04f;
-                if (flag2)
+                if (forward.x * forward.x + forward.z * forward.z > 0.04f)
                 {
-                    this._heading = Mathf.Atan2(forward.x, forward.z) * 57.29578f;
+                    this._heading = Mathf.Atan2(forward.x, forward.z) * Mathf.Rad2Deg;
                 }
                 // Negated because a positive UI rotation turns anticlockwise, while the heading
                 // turns clockwise from the map's top.
