@@ -18,9 +18,8 @@ namespace AntWorld
         {
             this.Pieces = Resources.LoadAll<AudioClip>(Folder);
             // Sorted by name, ignoring case, so the order of play does not depend on load order.
-            Array.Sort<AudioClip>(this.Pieces, (AudioClip a, AudioClip b) => string.Compare(a.name, b.name, StringComparison.OrdinalIgnoreCase));
-            bool flag = this.Pieces.Length == 0 || this.source == null;
-            if (flag)
+            Array.Sort(this.Pieces, (a, b) => string.Compare(a.name, b.name, StringComparison.OrdinalIgnoreCase));
+            if (this.Pieces.Length == 0 || this.source == null)
             {
                 yield break;
             }
@@ -44,8 +43,7 @@ namespace AntWorld
 
         private void Update()
         {
-            bool flag = this.source == null;
-            if (!flag)
+            if (this.source != null)
             {
                 this.source.volume = this.volume;
                 // Set every frame, so changing Audible or volume takes effect at once.
