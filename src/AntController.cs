@@ -425,7 +425,7 @@ namespace AntWorld
                 _ledFor += dt;
                 // For the first 0.25 s on a cord the steep-climb state is kept, so briefly
                 // touching a cord does not reset the line.
-                if (_ledFor > 0.25f)
+                if (_ledFor > CordLead)
                 {
                     _steady = false;
                     _lineKnown = false;
@@ -819,7 +819,7 @@ namespace AntWorld
             Vector3 step = new Vector3(flat.x * dt, (rise + nextRise) * 0.5f * dt, flat.z * dt);
 
             // Held in place for a while: jump free when asked, or by itself after a little longer.
-            if (_stuckFor > 0.25f && (Time.time <= _jumpWantedUntil || _stuckFor > 0.5f))
+            if (_stuckFor > 0.25f && (Time.time <= _jumpWantedUntil || _stuckFor > FreesItself))
             {
                 Vector3 away = new Vector3(_heldBy.x, 0f, _heldBy.z);
                 Vector3 push = steer.sqrMagnitude > 0.0001f ? steer : away.sqrMagnitude > 0.01f ? away.normalized : Vector3.zero;
@@ -864,7 +864,7 @@ namespace AntWorld
             if (KeepOffCreatures()) held = true;
 
             // Held means it touched something and covered less than 0.25 units per second.
-            _stuckFor = held && (_centre - start).magnitude < 0.25f * dt ? _stuckFor + dt : 0f;
+            _stuckFor = held && (_centre - start).magnitude < HeldSpeed * dt ? _stuckFor + dt : 0f;
 
             // Lean back upright, or quicker towards something ahead to land on.
             Vector3 target = Vector3.up;

@@ -68,11 +68,11 @@ namespace AntWorld
         /// <summary>
         /// The push spot is offered only before the woodlouse has been called ("roll" 0).
         /// </summary>
-        public override bool SpotOpen(int index) => story != null && story["roll"] == 0;
+        public override bool SpotOpen(int index) => story != null && story["roll"] == Woodlouse.Resting;
 
         string DuckTip => Controls.Pad ? string.Format(duckTipPad, Controls.Back) : duckTip;
 
-        bool IsOpen => story != null && story["roll"] >= 4;
+        bool IsOpen => story != null && story["roll"] >= Woodlouse.WayOpen;
 
         void Start()
         {
@@ -114,7 +114,7 @@ namespace AntWorld
 
             // Stage 4 and up means propped. Pushing then only gives the reminder to duck, with the
             // key for the device in use.
-            if (stage >= 4)
+            if (stage >= Woodlouse.WayOpen)
             {
                 who.Think(duck);
                 if (who.hud != null) who.hud.Tip(DuckTip, 4.5f);
@@ -122,7 +122,7 @@ namespace AntWorld
             }
 
             // The woodlouse being asked of is the woodlouse answering it.
-            if (stage == 3)
+            if (stage == Woodlouse.Holding)
             {
                 if (roll != null) roll.Use(who);
                 return;

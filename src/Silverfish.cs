@@ -308,54 +308,54 @@ namespace AntWorld {
             // Once he is past Worried, every offer gets thanks, whatever it is.
             if (Stage != Worried) Act(Thank());
             else if (offered == "wax") Act(WaxTheRoof(player));
-            else if (offered == "swab" && Swab.State == 1) Act(Shelter());
+            else if (offered == "swab" && Swab.State == Swab.Wet) Act(Shelter());
             else Act(Fret(player));
         }
 
         IEnumerator Shelter() {
             Carry(null);
-            yield return WalkTo(insidePlace, scurry * 1.7f, Stepped, backwards: false);
+            yield return WalkTo(insidePlace, scurry * 1.7f, Stepped);
             yield return Over(0.2f, t => _flat = t);
             _quiver = 1f; yield return Wait(1.5f);
             yield return Over(0.3f, t => _flat = 1f - t);
-            yield return WalkTo(doorPlace, scurry, Stepped, backwards: false);
-            yield return TurnTo(doorTurn, 300f);
-            Say(0, 0);
+            yield return WalkTo(doorPlace, scurry, Stepped);
+            yield return TurnTo(doorTurn);
+            Say(Damp, 0);
             _habit = 0f;     // and his anxious pacing starts again from the door.
         }
 
         IEnumerator Fret(Interactor player) {
             yield return ComeToTheDoor();
-            yield return TurnTo(player.Centre, 300f);
+            yield return TurnTo(player.Centre);
             // The first ask gets line 0 and every later one line 1. _asked is reset only in
             // Settle.
-            _asked++; Say(_asked > 1 ? 1 : 0, -1);
+            _asked++; Say(_asked > 1 ? Candle : Damp);
             _quiver = 1f;
             yield return Wait(1.6f);
-            yield return TurnTo(doorTurn, 300f);
+            yield return TurnTo(doorTurn);
             _habit = 0f;                                // and he goes back to his pacing, as he was.
         }
 
         IEnumerator ComeToTheDoor() {
             Carry(null);
             _lookUp = 0f;
-            yield return WalkTo(doorPlace, scurry, Stepped, backwards: false);
+            yield return WalkTo(doorPlace, scurry, Stepped);
         }
 
         IEnumerator WaxTheRoof(Interactor player) {
             yield return ComeToTheDoor();
-            yield return TurnTo(player.Centre, 300f);
+            yield return TurnTo(player.Centre);
             if (player.inventory) { player.inventory.Take("wax"); player.inventory.Give("thorn"); }
             // The stage is set before the waxing plays. Content turns true at once and the drop
             // released afterwards lands as on wax.
-            Stage = 1;
+            Stage = Dry;
             // Holding the drip stops both new drops and the drying, so only the waxing changes the
             // wet.
             _dripHeld = true; EndDrop();
             _soak = 0f;
             Carry(flake);
             yield return Wait(0.4f);
-            yield return TurnTo(drop ? drop.parent.position : roof.bounds.center, 300f);
+            yield return TurnTo(drop ? drop.parent.position : roof.bounds.center);
             // A copy of the plain material is blended, so the shared asset is never edited. The
             // copy is destroyed when done or on Settle.
             if (roof && _plain) { _turning = new Material(_plain); roof.sharedMaterial = _turning; }
@@ -386,18 +386,18 @@ namespace AntWorld {
             _dripHeld = false;
             yield return Over(0.7f, t => { _lookUp = 0.6f * (1f - t); _rub = 0.6f * Arc(t); });
             _rub = _lookUp = 0f;
-            yield return WalkTo(insidePlace, scurry, Stepped, backwards: false);
+            yield return WalkTo(insidePlace, scurry, Stepped);
             Carry(thorn);
-            yield return WalkTo(doorPlace, scurry * 0.8f, Stepped, backwards: false);
-            yield return TurnTo(player.Centre, 300f);
+            yield return WalkTo(doorPlace, scurry * 0.8f, Stepped);
+            yield return TurnTo(player.Centre);
             yield return Wait(0.3f);
             Carry(null);
             player.Show("thorn");
-            Say(2, -1);
+            Say(Safe);
             yield return Wait(1.5f);
             yield return Over(0.3f, t => _perk = 1f - t);
             _perk = 0f;
-            yield return TurnTo(doorTurn, 300f);
+            yield return TurnTo(doorTurn);
         }
 
         // Little stars on the roof while it is waxed, one after another; below zero they are all off.
@@ -418,7 +418,7 @@ namespace AntWorld {
         IEnumerator Thank() {
             yield return Over(0.7f, t => { _rub = 0.5f * Arc(t); _perk = Arc(t); });
             _rub = _perk = 0f;
-            Say(2, -1);
+            Say(Safe);
             yield return Wait(0.5f);
         }
 

@@ -147,7 +147,7 @@ namespace AntWorld
             }
 
             // Only swab state 1 washes the dab. Any other state gets the wince instead.
-            if (offered == "swab" && Swab.State == 1)
+            if (offered == "swab" && Swab.State == Swab.Wet)
             {
                 Act(Wash(player));
                 return;
@@ -161,7 +161,7 @@ namespace AntWorld
             // without the swab: the first time one line, after that another
             _asked++;
             // The first request uses line 0, and every later one uses line 2.
-            Say(_asked > 1 ? 2 : 0, -1);
+            Say(_asked > 1 ? Water : Paste);
         }
 
         /// <summary>The swab, not fit for it: she winces and waves it off.</summary>
@@ -183,7 +183,7 @@ namespace AntWorld
 
             _wince = 0f;
             LetGo();
-            Say(2, 1);
+            Say(Water, 1);
             yield return Wait(0.8f);
         }
 
@@ -210,11 +210,11 @@ namespace AntWorld
             LetGo();
 
             // This moves the swab out of state 1, so it cannot wash again.
-            Swab.State = 2;
+            Swab.State = Swab.Dirty;
             if (player.inventory != null) player.inventory.Give("silk");
             // Her stage is now no longer Stuck. From here on Content is true, Idle does nothing,
             // and Meet gives the dance.
-            Stage = Glad;
+            Stage = Free;
 
             // her legs come free of the dab, and a little dance towards the ant
             yield return Over(0.35f, t => _held = 1f - t);
@@ -224,7 +224,7 @@ namespace AntWorld
             yield return Wind(player);
 
             player.Show("silk");
-            Say(1, -1);
+            Say(Glad);
 
             // and the thanks
             yield return Over(0.8f, t =>
@@ -255,7 +255,7 @@ namespace AntWorld
                 _hop = Mathf.Abs(Mathf.Sin(t * Mathf.PI * 5f)) * 0.3f * _dance;
             });
             _dance = _spin = _hop = 0f;
-            if (thenSay) Say(1, -1);
+            if (thenSay) Say(Glad);
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace AntWorld
         public const int Bare = 0;
         public const int Decorated = 1;
 
-        // What the ant has done for him: nothing yet, the badge pinned on, the cotton tried over the mouth.
+        // His lines: the badge lost, its glint in the strainer, and the proud salute.
         private const int Lost = 0;
         private const int Glint = 1;
         private const int Proud = 2;
@@ -57,10 +57,10 @@ namespace AntWorld
         public float turnsAt = 35f;
 
         /// <summary>
-        /// Stage holds Glint once the badge is pinned on, so he counts as content from then on,
+        /// Stage holds Decorated once the badge is pinned on, so he counts as content from then on,
         /// through every later restore.
         /// </summary>
-        public override bool Content => Stage != Lost;
+        public override bool Content => Stage != Bare;
         public override bool Open => !Acting && down;
         protected override void Settle()
         {
@@ -74,10 +74,10 @@ namespace AntWorld
             down = false;
             // Sad only while nothing has been done for him yet; once given the badge he starts out
             // neutral.
-            sad = Stage == Lost ? 1f : 0f;
+            sad = Stage == Bare ? 1f : 0f;
             // His home, whatever he was last doing.
             transform.SetPositionAndRotation(deckPlace, deckTurn);
-            if (badge != null)     badge.SetActive(Stage != Lost);
+            if (badge != null)     badge.SetActive(Stage != Bare);
             if (moustache != null) moustache.SetActive(false);
             // The chip is always on the deck, until the ant has bargained for it.
             if (cork != null)
@@ -87,7 +87,7 @@ namespace AntWorld
                 cork.SetParent(_corkHome, true);
                 cork.SetPositionAndRotation(_corkPlace, _corkTurn);
                 // The cork shows only while he is still bare; once traded it stays hidden.
-                cork.gameObject.SetActive(Stage == Lost);
+                cork.gameObject.SetActive(Stage == Bare);
             }
         }
 
@@ -110,7 +110,7 @@ namespace AntWorld
             // Sin times 3 minus 2 is above zero only when the sine tops two thirds, so he looks
             // himself over for short spells of each 7-second cycle, only while bare and not
             // turning.
-            float looking = Stage == Lost && spin < 0f ? Mathf.Clamp01(Mathf.Sin(habit * 0.9f) * 3f - 2f) : 0f;
+            float looking = Stage == Bare && spin < 0f ? Mathf.Clamp01(Mathf.Sin(habit * 0.9f) * 3f - 2f) : 0f;
             chest = Mathf.MoveTowards(chest, looking, Time.deltaTime * 4f);
         }
 
@@ -120,14 +120,14 @@ namespace AntWorld
             // Any turn-hop is snapped to its end first, so the reply starts from a settled pose.
             Land();
             // The matter is settled between them now.
-            if (Stage != Lost) { Act(SaluteAgain()); return; }
+            if (Stage != Bare) { Act(SaluteAgain()); return; }
             // Off with it: the badge his, the cotton put on.
             if (offered == "badge")  { Act(PinItOn(player)); return; }
             if (offered == "cotton") { Act(TryMoustache()); return; }
             // Empty-handed, twice over: the second time he tells it again at length.
             asked++;
             // The first empty-handed meeting gives line 0; every later one gives line 1.
-            Act(Lament(asked > 1 ? 1 : 0));
+            Act(Lament(asked > 1 ? Glint : Lost));
         }
 
         private int asked;
@@ -234,7 +234,7 @@ namespace AntWorld
             Quaternion turn = Towards(point, transform.position, transform.rotation);
             // Small turns are done on the spot; larger ones get a short hop in place, 0.5 high
             // over 0.24 seconds.
-            if (Quaternion.Angle(transform.rotation, turn) < 12f) yield return TurnTo(turn, 300f);
+            if (Quaternion.Angle(transform.rotation, turn) < 12f) yield return TurnTo(turn);
             else yield return HopTo(transform.position, turn, 0.5f, 0.24f);
         }
 
@@ -249,7 +249,7 @@ namespace AntWorld
             yield return Over(0.25f, t => salute = t);
             yield return Wait(0.8f);
             yield return Over(0.25f, t => salute = 1f - t);
-            if (Stage != Lost) yield break;
+            if (Stage != Bare) yield break;
             // Habit: looking himself over.
             yield return Over(0.3f, t => chest = t);
             yield return Wait(0.9f);
@@ -270,7 +270,7 @@ namespace AntWorld
         {
             yield return Face(ant.Centre);
             yield return Over(0.3f, t => chest = Mathf.Max(chest, t));
-            Say(words, -1); yield return Wait(1.1f);
+            Say(words); yield return Wait(1.1f);
             yield return Over(0.3f, t => chest = 1f - t);
         }
 
@@ -287,7 +287,7 @@ namespace AntWorld
             yield return Over(0.25f, t => salute = 1 - t);
             yield return Over(0.3f, t => { proud = 1 - t; sad = t; });
             if (moustache != null) moustache.SetActive(false);
-            Say(0, -1); yield return Wait(0.6f);
+            Say(Lost); yield return Wait(0.6f);
         }
 
         /// He is given the badge: puts it on, salutes, pushes his cork off the deck to the ant, and comes down
@@ -303,7 +303,7 @@ namespace AntWorld
             }
             // Stage is set before any waiting, so a restore during the scene already has him
             // decorated.
-            Stage = Glint;
+            Stage = Decorated;
             if (badge != null) badge.SetActive(true);
             yield return Over(HopTurn, t => { chest = Arc(t); sad = 1 - t; proud = t; });
             chest = 0f;
@@ -347,7 +347,7 @@ namespace AntWorld
             if (cork != null) cork.gameObject.SetActive(false);
             player.Show("cork");
             yield return Over(0.2f, t => salute = t);
-            Say(2, -1); yield return Wait(1.2f);
+            Say(Proud); yield return Wait(1.2f);
             yield return Over(0.2f, t => salute = 1 - t);
         }
 
@@ -356,7 +356,7 @@ namespace AntWorld
         {
             yield return Face(ant.Centre);
             yield return Over(0.2f, t => salute = t);
-            Say(2, -1); yield return Wait(1f);
+            Say(Proud); yield return Wait(1f);
             yield return Over(0.2f, t => salute = 1 - t);
         }
 

@@ -105,7 +105,7 @@ namespace AntWorld
             }
 
             // A clean swab he drinks from, and then he is ready to lift the seal
-            if (offered == "swab" && Swab.State == 1)
+            if (offered == "swab" && Swab.State == Swab.Wet)
             {
                 Act(Drink(player));
                 return;
@@ -116,7 +116,7 @@ namespace AntWorld
             {
                 // Only a swab in state 2 is shaken off. The cotton, the fringe and a used swab all
                 // make him cough up fluff.
-                Act(TryIt(player, offered == "swab" && Swab.State == 2));
+                Act(TryIt(player, offered == "swab" && Swab.State == Swab.Dirty));
                 return;
             }
 
@@ -205,7 +205,7 @@ namespace AntWorld
             yield return Over(0.35f, delegate (float t) { _brow = t; });
             yield return Wait(0.9f);
             yield return Over(0.3f, delegate (float t) { _brow = 1f - t; });
-            Say(Want, -1);
+            Say(Want);
             yield return Wait(4.5f);
 
             yield return WalkWay(true);
@@ -262,7 +262,7 @@ namespace AntWorld
             }
 
             // Done the same whatever it was: he turns it down
-            Say(Drop, -1);
+            Say(Drop);
 
             yield return Wait(1.5f);
 
@@ -281,7 +281,7 @@ namespace AntWorld
                 yield return Over(0.42f, delegate (float t) { _sip = Arc(t); });
             }
             _sip = 0f;
-            Swab.State = 0;
+            Swab.State = Swab.Dry;
             yield return Over(0.9f, delegate (float t) { _stretch = Arc(t); });
             _stretch = 0f;
 
@@ -291,7 +291,7 @@ namespace AntWorld
             if (!already) yield return WalkWay(false);
             yield return TurnTo(sealTurn);
             yield return Wait(0.3f);
-            Say(Plan, -1);
+            Say(Plan);
         }
 
         IEnumerator Lift()
@@ -328,7 +328,7 @@ namespace AntWorld
             yield return WalkTo(aside, walkSpeed, Stepped);
             yield return TurnTo(asideTurn);
             yield return Over(0.35f, delegate (float t) { _wave = t; });
-            Say(Duck, -1);
+            Say(Duck);
             yield return Wait(1.6f);
             yield return Over(0.35f, delegate (float t) { _wave = 1f - t; });
         }
@@ -337,7 +337,7 @@ namespace AntWorld
         IEnumerator PointTheWay(Interactor player)
         {
             yield return Over(0.35f, delegate (float t) { _wave = t; });
-            Say(Duck, -1);
+            Say(Duck);
             yield return Wait(1.2f);
             yield return Over(0.35f, delegate (float t) { _wave = 1f - t; });
         }
