@@ -4,11 +4,12 @@ using Unity.Cinemachine;
 namespace AntWorld
 {
     /// <summary>
-    /// Ta kameran på knuffen. Ligger den precis mot marken skär golvet över framtänderna,
-    /// och står en björn mellan kameran och myran kan man inte se honom. Då höjer den sig
-    /// lagom mycket över myran och lutar ihop med, och sänker sig igen sen.
-    /// 
-    /// Trådarna och hårstråna tänker den inte på.
+    /// Lifts the camera out of the way. Lying right against the ground, it has the floor across
+    /// the ant's jaws, and with something standing between the camera and the ant, the ant can't
+    /// be seen. Then it rises just enough over the ant, tilting the view with it, and comes down
+    /// again afterwards.
+    ///
+    /// Cords and hairs it leaves out.
     /// </summary>
     [AddComponentMenu("AntWorld/Camera Lift")]
     public class CameraLift : CinemachineExtension
@@ -50,15 +51,15 @@ namespace AntWorld
             if (distance < 0.01f) return;
 
             var direction = line / distance;
-            var level = state.ReferenceUp;
-            var across = Vector3.ProjectOnPlane(direction, level);
+            var up = state.ReferenceUp;
+            var flat = Vector3.ProjectOnPlane(direction, up);
 
-            if (across.sqrMagnitude < 1e-6f) return; // straight up or straight down
-            across.Normalize();
+            if (flat.sqrMagnitude < 1e-6f) return; // straight up or straight down
+            flat.Normalize();
 
             // Elevation of the current line of sight above the plane normal to ReferenceUp, in
             // degrees: -90 below, 0 level, 90 straight above.
-            float tilt = Mathf.Asin(Mathf.Clamp(Vector3.Dot(direction, level), -1f, 1f)) * Mathf.Rad2Deg;
+            float tilt = Mathf.Asin(Mathf.Clamp(Vector3.Dot(direction, up), -1f, 1f)) * Mathf.Rad2Deg;
 
             // Unity passes a negative deltaTime on a camera cut, so there is no previous frame to
             // ease from.
@@ -68,7 +69,7 @@ namespace AntWorld
             // so it does not drop and rise again as soon as the view is just barely clear.
             float margin = _rise > 1f ? 1.5f : 1f;
             bool found;
-            float wanted = Rise(from, across, level, tilt, distance, margin, _tight, out found);
+            float wanted = Rise(from, flat, up, tilt, distance, margin, _tight, out found);
 
             // it's pressed close to the ground, flat against the wall — then it comes in a little,
             // and keeps like that while it has to, and goes back out to place as soon as it may
@@ -77,18 +78,18 @@ namespace AntWorld
                 // Only when the normal wide test finds no clear angle is the finer, tight test
                 // tried.
                 bool atTight;
-                float again = Rise(from, across, level, tilt, distance, margin, true, out atTight);
+                float again = Rise(from, flat, up, tilt, distance, margin, true, out atTight);
                 if (atTight) { _tight = true; wanted = again; found = true; }
             }
             else if (_tight)
             {
                 // While tight, each frame checks whether the current lifted angle is clear again
                 // under the wide test; as soon as it is, tight mode ends.
-                var back = Tipped(across, level, Mathf.Min(tilt + _rise, highest));
+                var back = Tipped(flat, up, Mathf.Min(tilt + _rise, highest));
                 if (Reach(from, back, distance, margin, false) >= distance)
                 {
                     _tight = false;
-                    wanted = Rise(from, across, level, tilt, distance, margin, false, out found);
+                    wanted = Rise(from, flat, up, tilt, distance, margin, false, out found);
                 }
             }
 
@@ -102,17 +103,17 @@ namespace AntWorld
                 // up at once when it has to, but lets itself down gently — and hands any of the
                 // move-in back the same way, without giving the new view away before it can be had,
                 // and without waiting for the old one to be done with first
-                var up = Mathf.MoveTowards(_rise, wanted, riseSpeed * deltaTime);
+                var fast = Mathf.MoveTowards(_rise, wanted, riseSpeed * deltaTime);
                 // Frame-rate independent exponential ease: with easeBack 4 at 60 fps each frame
                 // covers about 6.4% of the remaining gap.
                 var eased = Mathf.Lerp(_rise, wanted, 1f - Mathf.Exp(-easeBack * deltaTime));
 
                 // Lowering happens at the fast rise speed only when the eased angle would still be
                 // blocked, so the camera never eases down into a blocked view.
-                bool handing = wanted < _rise && found && Reach(from, Tipped(across, level,
+                bool handing = wanted < _rise && found && Reach(from, Tipped(flat, up,
                     Mathf.Min(tilt + eased, highest)), distance, 1f, _tight) < distance;
 
-                _rise = (wanted > _rise || handing) ? up : eased;
+                _rise = (wanted > _rise || handing) ? fast : eased;
             }
 
             // While the lift is still moving towards a clear angle, the distance is not pulled in;
@@ -120,7 +121,7 @@ namespace AntWorld
             bool needRoom = found && Mathf.Abs(wanted - _rise) > 0.01f;
 
             tilt = Mathf.Min(tilt + _rise, highest);
-            var raised = Tipped(across, level, tilt);
+            var raised = Tipped(flat, up, tilt);
 
             // Fraction of the full distance that is reachable along the raised line, between
             // nearest/distance and 1.
@@ -138,7 +139,7 @@ namespace AntWorld
 
             // The up vector is tilted by the same angle so the view leans along with the rise; at
             // tilt 0 it equals the original up.
-            state.ReferenceUp = Tipped(level, -across, tilt);
+            state.ReferenceUp = Tipped(up, -flat, tilt);
         }
 
         /// <summary>
