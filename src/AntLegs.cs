@@ -248,7 +248,7 @@ namespace AntWorld
             // With no controller, 9 units/s stands in as full speed for Speed01.
             float topRunSpeed = controller != null ? controller.runSpeed : 9f;
 
-            float forward = 0f;
+            float fastest = 0f;
             foreach (AntLeg leg in legs)
             {
                 Vector3 rest = transform.TransformPoint(leg.restPosition);
@@ -262,16 +262,16 @@ namespace AntWorld
 
                 // Takes the fastest leg rather than an average, so turning on the spot, where
                 // outer legs sweep further, still counts as moving.
-                forward = Mathf.Max(forward, leg.groundVelocity.magnitude);
+                fastest = Mathf.Max(fastest, leg.groundVelocity.magnitude);
             }
-            Speed01 = Mathf.Clamp01(forward / topRunSpeed);
+            Speed01 = Mathf.Clamp01(fastest / topRunSpeed);
 
-            bool moving = forward > 0.05f;
+            bool moving = fastest > 0.05f;
 
             float step = Mathf.Lerp(stepLengthSlow, stepLengthFast, Speed01);
             // The body covers one step while a foot is planted, so planted time is step length
             // over speed. At 3 units/s with a 0.45 step that is 0.15 s.
-            float stanceTime = moving ? step / forward : 0f;
+            float stanceTime = moving ? step / fastest : 0f;
             // The swing is never longer than the stance, so at high speed both shrink together
             // instead of a foot still being in the air when its turn to carry comes.
             float currentSwing = moving ? Mathf.Min(swingTime, stanceTime) : swingTime * 1.4f;
@@ -503,10 +503,10 @@ namespace AntWorld
 
             // The law of cosines gives the hip angle of a triangle with the femur, the tibia and
             // the hip-to-ankle distance.
-            float cosKnee = (a * a + reach * reach - b * b) / (2f * a * reach);
-            float sinKnee = Mathf.Sqrt(Mathf.Max(0f, 1f - cosKnee * cosKnee));
+            float cosHip = (a * a + reach * reach - b * b) / (2f * a * reach);
+            float sinHip = Mathf.Sqrt(Mathf.Max(0f, 1f - cosHip * cosHip));
 
-            Vector3 knee = hip + direction * (a * cosKnee) + bendSide * (a * sinKnee);
+            Vector3 knee = hip + direction * (a * cosHip) + bendSide * (a * sinHip);
             // The ankle is placed on the clamped reach, so it may fall short of the foot target.
             Vector3 ankle = hip + direction * reach;
 
@@ -528,7 +528,7 @@ namespace AntWorld
             float lean = Mathf.Asin(Mathf.Clamp01(ankleHeight / Mathf.Max(leg.tarsusLength, 0.01f)));
             Vector3 grounded = ahead * Mathf.Cos(lean) - surface * Mathf.Sin(lean);
             // Sits 60% of the way from lying flat towards the line of the tibia.
-            Vector3 grounding = Vector3.Slerp(grounded, (ankle - knee).normalized, 0.6f);
+            Vector3 lifted = Vector3.Slerp(grounded, (ankle - knee).normalized, 0.6f);
 
             float lift = 0f;
             // Folded legs lift the foot, but it lays flat again as the legs reach down for the
@@ -537,7 +537,7 @@ namespace AntWorld
             else if (leg.swinging) lift = Mathf.Sin(leg.swingProgress * Mathf.PI);
 
             leg.tarsus.rotation = Quaternion.LookRotation(
-                Vector3.Slerp(grounded, grounding, lift), surface);
+                Vector3.Slerp(grounded, lifted, lift), surface);
         }
 
         /// <summary>True when a planted foot is off its rest place by more than a little.</summary>
@@ -545,11 +545,10 @@ namespace AntWorld
         {
             if (leg.swinging || leg.airborne) return false;
 
-            Vector3 normal;
             // Measured against the ground under the rest place itself, without the stride lead, so
             // a still ant settles onto exact rest places.
             return Vector3.Distance(leg.foot, FootPlace(leg, transform.TransformPoint(leg.restPosition),
-                out normal)) > settleDistance;
+                out _)) > settleDistance;
         }
 
         bool AnyFootOutOfPlace()
