@@ -154,12 +154,12 @@ namespace AntWorld
         Vector2 _drive;
         Vector3 _velocity;
         float _turn;
-        float _help;
+        float _selfTurn;
         float _jumpWantedUntil = -1f;
         Vector2 _lastKeys;
         Vector3 _cord;
         float _ledFor;
-        bool _steady;
+        bool _steep;
         Vector2 _line;
         bool _lineKnown;
         bool _jumpHeld;
@@ -226,7 +226,7 @@ namespace AntWorld
             _drive = Vector2.zero;
             _velocity = Vector3.zero;
             _turn = 0f;
-            _help = 0f;
+            _selfTurn = 0f;
             _jumpWantedUntil = -1f;
             _stuckFor = 0f;
             _blockedFor = 0f;
@@ -260,7 +260,7 @@ namespace AntWorld
             _centre = position + _up * rideHeight;
             _lastKeys = Vector2.zero;
             _ledFor = 0f;
-            _steady = false;
+            _steep = false;
             _lineKnown = false;
         }
 
@@ -298,7 +298,7 @@ namespace AntWorld
                 Walk(keys, Mathf.Abs(turn) > TurningRate, sprint, dt);
 
             _lastKeys = keys;
-            YawRate = turn + _help;
+            YawRate = turn + _selfTurn;
 
             Place();
             // Velocity is measured from the real displacement, so it includes pushes and stepping
@@ -317,8 +317,8 @@ namespace AntWorld
             // By itself the ant turns its own body towards a cord or along a climb, unless the player is turning it.
             float wanted = SteerItself(want, keys, turning, dt);
             float aim = Mathf.Clamp(wanted * turnSharpness, -maxTurnRate, maxTurnRate);
-            _help = Mathf.MoveTowards(_help, aim, turnAcceleration * dt);
-            _forward = Quaternion.AngleAxis(_help * dt, _up) * _forward;
+            _selfTurn = Mathf.MoveTowards(_selfTurn, aim, turnAcceleration * dt);
+            _forward = Quaternion.AngleAxis(_selfTurn * dt, _up) * _forward;
 
             // The sharper the turn still to be made, the slower the ant goes while it brings itself round; it stops
             // entirely beyond the pivot angle.
@@ -343,12 +343,12 @@ namespace AntWorld
             for (int i = 0; i < steps; i++)
             {
                 Vector3 going = Along(_drive);
-                Vector3 held = _centre;
+                Vector3 stepStart = _centre;
                 _centre += going * (dt / steps);
                 if (!Settle(dt / steps, speed > 0.001f ? going / speed : Vector3.zero, share))
                 {
                     // Pushed out of something and then lost the ground: go back to where this step began.
-                    if (_squeezedOut) { _centre = held; break; }
+                    if (_squeezedOut) { _centre = stepStart; break; }
                     // Nothing underfoot any more: walk off into the air.
                     TakeOff(going);
                     return;
@@ -383,8 +383,8 @@ namespace AntWorld
             // Which way is uphill along the surface, and whether the surface is steep enough to count as a climb.
             Vector3 along = Vector3.ProjectOnPlane(Vector3.up, _up);
             bool steep = _up.y < SteepUp && along.sqrMagnitude >= 0.05f;
-            bool wasSteep = _steady;
-            _steady = steep;
+            bool wasSteep = _steep;
+            _steep = steep;
 
             if (wanted.sqrMagnitude < 0.0001f)
             {
@@ -396,7 +396,7 @@ namespace AntWorld
             Vector3 goTowards = Along(wanted).normalized;
 
             // The keys point about where they pointed a frame ago.
-            bool nudge = _lastKeys != Vector2.zero && Vector2.Angle(_lastKeys, keys) <= 25f;
+            bool sameKeys = _lastKeys != Vector2.zero && Vector2.Angle(_lastKeys, keys) <= 25f;
 
             // Keep the line held on a climb where it was while the player turns the body.
             if (_lineKnown)
@@ -427,10 +427,10 @@ namespace AntWorld
                 // touching a cord does not reset the line.
                 if (_ledFor > CordLead)
                 {
-                    _steady = false;
+                    _steep = false;
                     _lineKnown = false;
                 }
-                else _steady = wasSteep;
+                else _steep = wasSteep;
             }
             else
             {
@@ -445,9 +445,9 @@ namespace AntWorld
 
                     // Just come onto the climb with the keys held: go straight up it, or straight down. Otherwise hold
                     // the line the keys set until they change.
-                    if (!wasSteep && nudge)
+                    if (!wasSteep && sameKeys)
                         _line = new Vector2(0f, want.y < -0.3f ? -1f : 1f);
-                    else if (!_lineKnown || !nudge)
+                    else if (!_lineKnown || !sameKeys)
                         _line = want;
                     _lineKnown = true;
 
@@ -498,9 +498,9 @@ namespace AntWorld
             GatherProgress = 0f;
             _velocity = velocity;
             _stuckFor = 0f;
-            _help = 0f;
+            _selfTurn = 0f;
             _ledFor = 0f;
-            _steady = false;
+            _steep = false;
             _lineKnown = false;
         }
 
@@ -800,7 +800,7 @@ namespace AntWorld
         // Returns the speed into the surface on landing, or -1 while still in the air.
         float Fly(Vector2 keys, bool sprint, float dt)
         {
-            _help = 0f;
+            _selfTurn = 0f;
             Vector2 want = Pace(keys);
             Vector3 facing = Quaternion.FromToRotation(_up, Vector3.up) * _forward;
             Vector3 steer = Vector3.Cross(Vector3.up, facing) * want.x + facing * want.y;

@@ -131,8 +131,8 @@ namespace AntWorld {
         void LateUpdate() {
             // Time.deltaTime is zero while the game is paused, and the early return then leaves
             // every part exactly where it was.
-            float time = Time.deltaTime;
-            if (time <= 0f) return;
+            float dt = Time.deltaTime;
+            if (dt <= 0f) return;
 
             float speed = legs != null ? legs.Speed01 : 0f;
             float turn = controller != null ? controller.YawRate : 0f;
@@ -169,14 +169,14 @@ namespace AntWorld {
             }
 
             // At full speed the clock runs 2.5 times as fast, so 1.4 becomes 3.5.
-            _antennaClock += time * Mathf.Lerp(antennaSpeed, antennaSpeed * 2.5f, speed);
+            _antennaClock += dt * Mathf.Lerp(antennaSpeed, antennaSpeed * 2.5f, speed);
             for (var i = 0; i < antennaBases.Length; i++) {
                 // How far on is the carrying pose: that antenna stops feeling around, and keeps the object still.
                 float carrying = 0f;
                 if (i < _carry.Length) {
                     // The pose fades in over carryTime seconds. With carryTime 0.25 and 60 frames
                     // a second, each frame moves about 0.067, so it arrives in 15 frames.
-                    _carry[i] = Mathf.MoveTowards(_carry[i], _carrying[i] ? 1f : 0f, time / Mathf.Max(carryTime, 0.01f));
+                    _carry[i] = Mathf.MoveTowards(_carry[i], _carrying[i] ? 1f : 0f, dt / Mathf.Max(carryTime, 0.01f));
                     carrying = Mathf.SmoothStep(0f, 1f, _carry[i]);
                 }
                 // With carrySteadiness 0.8 and the pose fully on, only 20% of the sweep, lift,
@@ -195,7 +195,7 @@ namespace AntWorld {
                 if (i < _dip.Length) {
                     // The dip is eased at 150 degrees a second, so a dip of 30 takes 0.2 seconds
                     // to arrive.
-                    _dipNow[i] = Mathf.MoveTowards(_dipNow[i], _dip[i], time * 150f);
+                    _dipNow[i] = Mathf.MoveTowards(_dipNow[i], _dip[i], dt * 150f);
                     lift += _dipNow[i];
                     // _scrubUntil has the same length as _dip, so the check above covers this
                     // index as well.
@@ -219,7 +219,7 @@ namespace AntWorld {
                 }
             }
 
-            Blink(time);
+            Blink(dt);
         }
 
         void Blink(float dt) {

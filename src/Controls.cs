@@ -47,13 +47,13 @@ namespace AntWorld
                 Use(true);
             }
             // a key, or the mouse clicked, moved more than a little, or scrolled
-            Keyboard key = Keyboard.current;
+            Keyboard keyboard = Keyboard.current;
             Mouse mouse = Mouse.current;
-            bool typed = key != null && key.anyKey.wasPressedThisFrame;
+            bool typed = keyboard != null && keyboard.anyKey.wasPressedThisFrame;
             // delta is squared too, so this means a move of more than 4 units in a frame: (3,3)
             // gives 18 and counts, (2,3) gives 13 and doesn't.
-            bool clicked = mouse != null && (mouse.leftButton.wasPressedThisFrame || mouse.rightButton.wasPressedThisFrame || mouse.delta.ReadValue().sqrMagnitude > 16f || mouse.scroll.ReadValue().sqrMagnitude > 0f);
-            if (typed || clicked)
+            bool mouseUsed = mouse != null && (mouse.leftButton.wasPressedThisFrame || mouse.rightButton.wasPressedThisFrame || mouse.delta.ReadValue().sqrMagnitude > 16f || mouse.scroll.ReadValue().sqrMagnitude > 0f);
+            if (typed || mouseUsed)
             {
                 Use(false);
             }
@@ -97,14 +97,14 @@ namespace AntWorld
             }
 
             // lowercased so matching ignores case. A null field just adds nothing.
-            string box = (pad.layout + " " + pad.description.product + " " + pad.description.manufacturer).ToLowerInvariant();
+            string identity = (pad.layout + " " + pad.description.product + " " + pad.description.manufacturer).ToLowerInvariant();
             // PlayStation is tested first, so a name matching both families gets PlayStation
             // labels.
-            if (box.Contains("dualshock") || box.Contains("dualsense") || box.Contains("playstation") || box.Contains("sony"))
+            if (identity.Contains("dualshock") || identity.Contains("dualsense") || identity.Contains("playstation") || identity.Contains("sony"))
             {
                 return playStation;
             }
-            if (box.Contains("switch") || box.Contains("nintendo"))
+            if (identity.Contains("switch") || identity.Contains("nintendo"))
             {
                 return nintendo;
             }

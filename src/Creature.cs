@@ -307,12 +307,12 @@ namespace AntWorld
 
             // The amount a part is stretched is lossy, so the reach is nudged just
             // short of where it would run out.
-            float kit = upper.parent != null ? upper.parent.lossyScale.x : 1f;
+            float scale = upper.parent != null ? upper.parent.lossyScale.x : 1f;
             // Stretching only starts at 99.5% of full reach. For example, lengths 1 + 1 at scale 1
             // with the foot 2.2 away give a stretch of 2.2 / 1.99, about 1.106.
-            float stretch = Mathf.Max(1f, far / ((upperLength + lowerLength) * kit * 0.995f));
-            float upLength = upperLength * kit * stretch;
-            float loLength = lowerLength * kit * stretch;
+            float stretch = Mathf.Max(1f, far / ((upperLength + lowerLength) * scale * 0.995f));
+            float upLength = upperLength * scale * stretch;
+            float loLength = lowerLength * scale * stretch;
 
             // This is the law of cosines for the angle at the shoulder, clamped so rounding cannot
             // make it leave the range Acos allows.

@@ -174,16 +174,15 @@ namespace AntWorld
             along.y = 0f;
 
             bool inTheMouth = along.magnitude < 1.5f;
-            bool ducked = ducking;
             // The ant has to be moving through at more than 0.15 along the way out, not just
             // standing in the mouth.
             bool going = Vector3.Dot(ant.Velocity, through) > 0.15f;
 
-            if (inTheMouth && ducked && going) { ending.Play(); return; }
+            if (inTheMouth && ducking && going) { ending.Play(); return; }
 
             // Walking into the mouth upright gets the ant reminded to duck, no more
             // often than every few seconds.
-            bool walkedIn = inTheMouth && !ducked && Vector3.Dot(ant.transform.forward, through) > 0.5f;
+            bool walkedIn = inTheMouth && !ducking && Vector3.Dot(ant.transform.forward, through) > 0.5f;
             // The bump time resets the moment the ant leaves or ducks, so only 0.8 s of steady
             // upright pushing sets off the reminder.
             _bumping = walkedIn ? _bumping + Time.deltaTime : 0f;

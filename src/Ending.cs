@@ -124,8 +124,8 @@ namespace AntWorld
 
             while (true)
             {
-                Vector3 to2 = to - body.position;
-                float left = to2.magnitude;
+                Vector3 toGo = to - body.position;
+                float left = toGo.magnitude;
                 float step = creepSpeed * Time.deltaTime;
 
                 body.rotation = Quaternion.RotateTowards(body.rotation, facing, 220f * Time.deltaTime);
@@ -138,7 +138,7 @@ namespace AntWorld
                     yield break;
                 }
 
-                Vector3 delta = to2 / left * step;
+                Vector3 delta = toGo / left * step;
                 body.position += delta;
                 // Turns the step into a speed, so the ant's walk cycle matches how fast it is
                 // moved. The time step is floored to avoid dividing by zero.

@@ -174,10 +174,10 @@ namespace AntWorld
                 if (_swing[leg] < 1f)
                 {
                     Vector3 mark = _rest[leg] + (moving && _way[leg].sqrMagnitude > 1e-10f ? _way[leg].normalized * (stride * .5f) : Vector3.zero);
-                    float pace2 = dt / Mathf.Max(comesDown, .01f);
+                    float byTime = dt / Mathf.Max(comesDown, .01f);
                     // A hurried foot goes at least as fast as comesDown allows; a still creature
                     // brings every foot down by time alone.
-                    _swing[leg] += moving ? (_hurried[leg] ? Mathf.Max(share / inAir, pace2) : share / inAir) : pace2;
+                    _swing[leg] += moving ? (_hurried[leg] ? Mathf.Max(share / inAir, byTime) : share / inAir) : byTime;
                     // Smoothstep eases the foot in and out while the sine raises it to lift at
                     // mid-step and back to the ground at the end.
                     float t = Mathf.Clamp01(_swing[leg]), ease = t * t * (3f - 2f * t);

@@ -620,9 +620,9 @@ namespace AntWorld
         {
             // The pointer is free and shown only when a screen wants it and the last input was not
             // a controller; otherwise it is locked and hidden.
-            bool pointRight = _pointer && !Controls.Pad;
-            Cursor.lockState = pointRight ? CursorLockMode.None : CursorLockMode.Locked;
-            Cursor.visible = pointRight;
+            bool pointerFree = _pointer && !Controls.Pad;
+            Cursor.lockState = pointerFree ? CursorLockMode.None : CursorLockMode.Locked;
+            Cursor.visible = pointerFree;
         }
 
         // --- Saving ----------------------------------------------------------------

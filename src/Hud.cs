@@ -191,7 +191,6 @@ namespace AntWorld
             if (_got < 0f) return;
             _got += Time.unscaledDeltaTime;
 
-            float shown = gotSeconds;
             float fly = gotSeconds + flySeconds;
             // The whole run lasts gotSeconds + flySeconds + zipShuts + zipGoes; with the defaults
             // that is 0.8 + 0.5 + 0.34 + 0.22 = 1.86 seconds, after which _got goes back to -1 and
@@ -206,11 +205,11 @@ namespace AntWorld
             // Opening starts zipOpens before the hang ends, so with the defaults the zip runs open
             // from 0.38 to 0.8 seconds and is fully open as the fly begins.
             _zipOpen = _got < fly
-                ? Mathf.Clamp01((_got - (shown - zipOpens)) / Mathf.Max(zipOpens, 0.01f))
+                ? Mathf.Clamp01((_got - (gotSeconds - zipOpens)) / Mathf.Max(zipOpens, 0.01f))
                 : 1f - Mathf.Clamp01((_got - fly) / Mathf.Max(zipShuts, 0.01f));
 
             // A new item may come while the last one is still flying in: the zip stays as it was then.
-            if (_got < shown)
+            if (_got < gotSeconds)
             {
                 _zipShown = Mathf.Max(_zipShown, _keptShown);
                 _zipOpen = Mathf.Max(_zipOpen, _keptOpen);
@@ -227,7 +226,7 @@ namespace AntWorld
                 return;
             }
 
-            if (_got < shown)
+            if (_got < gotSeconds)
             {
                 // The picture of what the ant got, hanging over its head, above it still if it has moved.
                 Vector2 above;
@@ -245,7 +244,7 @@ namespace AntWorld
             }
 
             // Carried into the zip: straight at the opening, arching upwards on the way in.
-            float t = (_got - shown) / Mathf.Max(flySeconds, 0.01f);
+            float t = (_got - gotSeconds) / Mathf.Max(flySeconds, 0.01f);
             // Smoothstep: t of 0.5 gives 0.5, t of 0.25 gives about 0.16, so the card leaves and
             // lands slowly. The arch adds flyArch at mid-flight and nothing at either end.
             float eased = t * t * (3f - 2f * t);

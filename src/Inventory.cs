@@ -324,12 +324,12 @@ namespace AntWorld
         private Transform PlaceOf(ItemPlace place)
         {
             // Any place other than the jaws or the left antenna goes to the right antenna.
-            var place_ = place == ItemPlace.Jaws
+            var holder = place == ItemPlace.Jaws
                   ? jaws
                   : place == ItemPlace.LeftAntenna
                   ? leftAntenna
                   : rightAntenna;
-            return place_ != null ? place_ : transform;
+            return holder != null ? holder : transform;
         }
 
         /// <summary>

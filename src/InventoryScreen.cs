@@ -238,8 +238,8 @@ namespace AntWorld
             else if (inventory.JoinsWith(item) != null)
             {
                 // The item the ant has on names the join in the hint, in lower case.
-                string kinds = inventory.EquippedKind.title.ToLowerInvariant();
-                hint.text = item.hint + "  " + (pad ? string.Format(joinHintPad, Controls.Choose, kinds) : string.Format(joinHint, kinds));
+                string worn = inventory.EquippedKind.title.ToLowerInvariant();
+                hint.text = item.hint + "  " + (pad ? string.Format(joinHintPad, Controls.Choose, worn) : string.Format(joinHint, worn));
             }
             else
                 hint.text = item.hint + "  " + (pad ? string.Format(putOnHintPad, Controls.Choose) : putOnHint);

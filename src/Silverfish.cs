@@ -67,7 +67,7 @@ namespace AntWorld {
             return (door - ant).sqrMagnitude < (low - ant).sqrMagnitude ? door : low;
         }
 
-        float _stride, _walking, _lookUp, _quiver, _flat, _rub, _habit, _start, _duck, _perk;
+        float _stride, _walking, _lookUp, _quiver, _flat, _rub, _habit, _startle, _duck, _perk;
         int _asked;
         Material _plain, _turning;
         Quaternion[] _spineRest, _antennaRest, _tailRest;
@@ -95,7 +95,7 @@ namespace AntWorld {
         /// </summary>
         protected override void Settle() {
             Learn();
-            _stride = _walking = _lookUp = _quiver = _flat = _rub = _habit = 0f; _start = _perk = 0f;
+            _stride = _walking = _lookUp = _quiver = _flat = _rub = _habit = 0f; _startle = _perk = 0f;
             _asked = 0;
             transform.SetPositionAndRotation(doorPlace, doorTurn);
             Carry(null);
@@ -113,12 +113,12 @@ namespace AntWorld {
         }
 
         /// <summary>
-        /// Advances one drop's whole life and the wet patch each frame. _start, the startle, decays
+        /// Advances one drop's whole life and the wet patch each frame. _startle decays
         /// from 1 to 0 over 0.55 s.
         /// </summary>
         void Drip(float dt) {
             if (!drop) return;
-            _start = Mathf.MoveTowards(_start, 0f, dt / 0.55f);
+            _startle = Mathf.MoveTowards(_startle, 0f, dt / 0.55f);
             // The timer runs only while no drop is in flight and the drip is not held, so drops
             // never overlap.
             if (_dropAge < 0f && !_dripHeld) {
@@ -181,7 +181,7 @@ namespace AntWorld {
             age -= fall;
 
             // -- And it lands. On bare paper it soaks in and startles him; on waxed paper it beads and runs.
-            if (!_landed) { _landed = true; _onWax = Stage != Worried; if (!_onWax) { _soak = 0.2f; _start = 1f; } }
+            if (!_landed) { _landed = true; _onWax = Stage != Worried; if (!_onWax) { _soak = 0.2f; _startle = 1f; } }
 
             drop.rotation = paper.rotation;
 
@@ -427,7 +427,7 @@ namespace AntWorld {
         /// </summary>
         public void Strike(string look) {
             Learn();
-            _stride = _walking = _lookUp = _quiver = _flat = _rub = _start = _duck = _perk = 0f;
+            _stride = _walking = _lookUp = _quiver = _flat = _rub = _startle = _duck = _perk = 0f;
             if (look == "worried") { _lookUp = 0.5f; _quiver = 1f; _duck = 1f; }
             else if (look == "flat") _flat = 1f;
             else if (look == "glad") { _lookUp = 0.3f; _perk = 1f; }
@@ -457,25 +457,25 @@ namespace AntWorld {
             Learn();
             for (var i = 0; i < spine.Length; i++) {     // so one wave runs down him.
                 float wave = Mathf.Sin(_stride * 6f - i * 0.75f) * 9f * _walking + Mathf.Sin(Clock * 1.3f - i * 0.6f) * 1.5f;
-                spine[i].localRotation = _spineRest[i] * Quaternion.Euler(i == 0 ? -7f * _lookUp + 5f * _flat - 8f * _start : 0f, wave, 0f);
+                spine[i].localRotation = _spineRest[i] * Quaternion.Euler(i == 0 ? -7f * _lookUp + 5f * _flat - 8f * _startle : 0f, wave, 0f);
             }
             if (spine.Length > 0) {
                 spine[0].localScale = new Vector3(1f + 0.22f * _flat, 1f - 0.3f * _flat, 1f);   // He flattens himself against the paper.
-                spine[0].localPosition = _chestRest + Vector3.up * (0.13f * Arc(_start));       // and humps up when startled.
+                spine[0].localPosition = _chestRest + Vector3.up * (0.13f * Arc(_startle));       // and humps up when startled.
             }
             head.localRotation = _headRest * Quaternion.Euler(
-                -34f * _lookUp - 14f * _start + 16f * _rub * Mathf.Sin(Clock * 15f), 12f * _rub * Mathf.Cos(Clock * 15f), 0f);
+                -34f * _lookUp - 14f * _startle + 16f * _rub * Mathf.Sin(Clock * 15f), 12f * _rub * Mathf.Cos(Clock * 15f), 0f);
             for (var i = 0; i < antennae.Length; i++) {
                 // The first antenna bends to one side and every other one to the opposite side.
                 float side = i == 0 ? -1f : 1f;
-                float paging = Mathf.Sin(Clock * 31f + i * 1.7f) * 7f * Mathf.Max(_quiver, _start);
+                float flutter = Mathf.Sin(Clock * 31f + i * 1.7f) * 7f * Mathf.Max(_quiver, _startle);
                 // Perk cancels the forward fold, so a glad look always shows the antennae spread
                 // aside.
                 var forward = (24f + 38f * _lookUp) * _duck * (1f - _perk);
-                var aside = 46f * _perk + 18f * _start * (1f - _duck);
+                var aside = 46f * _perk + 18f * _startle * (1f - _duck);
                 var swing = Quaternion.Euler(forward - aside, side * (14f * _perk - 12f * _duck * (1f - _perk)), 0f);
                 antennae[i].localRotation = swing * _antennaRest[i] * Quaternion.Euler(
-                    Mathf.Sin(Clock * 2.4f + i * 2f) * 8f + paging, Mathf.Sin(Clock * 1.9f + i) * 10f + paging, 0f);
+                    Mathf.Sin(Clock * 2.4f + i * 2f) * 8f + flutter, Mathf.Sin(Clock * 1.9f + i) * 10f + flutter, 0f);
             }
             for (var i = 0; i < tails.Length; i++)       // His tail trails behind, swaying a little on its own.
                 tails[i].localRotation = _tailRest[i] * Quaternion.Euler(
@@ -484,7 +484,7 @@ namespace AntWorld {
             if (Application.isPlaying) gait.Walk(transform, Time.deltaTime);
             else gait.Stand(transform);
 
-            var blinks = Blink() * (1f + 0.3f * _quiver + 0.35f * _start + 0.15f * _perk);
+            var blinks = Blink() * (1f + 0.3f * _quiver + 0.35f * _startle + 0.15f * _perk);
             for (var i = 0; i < eyes.Length; i++) eyes[i].localScale = Vector3.Scale(_eyeRest[i], new Vector3(1f, blinks, 1f));
         }
     }

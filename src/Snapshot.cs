@@ -25,7 +25,7 @@ namespace AntWorld
     /// </summary>
     public class Snapshot : MonoBehaviour
     {
-        private const string Option = "-snapshot";
+        private const string SnapshotOption = "-snapshot";
         private const string ViewOption = "-view";
         private const string InventoryOption = "-inventory";
         private const string MapOption = "-map";
@@ -55,7 +55,7 @@ namespace AntWorld
         private bool _controls;
 
         /// <summary>Whether the game was launched for a picture of itself.</summary>
-        public static bool Running { get { return After(Option) != null; } }
+        public static bool Running { get { return After(SnapshotOption) != null; } }
 
         /// <summary>
         /// When the logo film was asked to be held at, in seconds, or a negative number when it was given no time it could read.
@@ -97,7 +97,7 @@ namespace AntWorld
         private static void Check()
         {
             var argv = Environment.GetCommandLineArgs();
-            int at = Array.IndexOf(argv, Option);
+            int at = Array.IndexOf(argv, SnapshotOption);
             if (at < 0 || at + 1 >= argv.Length)
             {
                 return;

@@ -206,14 +206,14 @@ namespace AntWorld
 
             // What the ant carries and what it has used up are counted as taken, so pieces are marked
             // gone until as many are gone as that.
-            int left = pieces.Length - Left;
+            int gone = pieces.Length - Left;
             int wanted = (inventory != null ? inventory.Count(gives) : 0) + UsedUp();
-            for (int p = 0; p < pieces.Length && left < wanted; p++)
+            for (int p = 0; p < pieces.Length && gone < wanted; p++)
             {
                 if (!Gone(p))
                 {
                     story[Mark(p)] = 1;
-                    left += 1;
+                    gone += 1;
                 }
             }
 

@@ -329,9 +329,9 @@ namespace AntWorld
 
             AntController walker = player.controller;
             Swab carried = player.inventory != null ? player.inventory.Equipped as Swab : null;
-            GameObject tips = carried != null && Swab.State >= 0 && Swab.State < carried.tips.Length
+            GameObject tip = carried != null && Swab.State >= 0 && Swab.State < carried.tips.Length
                 ? carried.tips[Swab.State] : null;
-            _tip = tips != null ? tips.GetComponentInChildren<Renderer>() : null;
+            _tip = tip != null ? tip.GetComponentInChildren<Renderer>() : null;
             if (walker == null || _tip == null || paste == null) yield break;
 
             // where the swab tip is, in the ant's own space
@@ -525,12 +525,12 @@ namespace AntWorld
 
                 // The knee is aimed up and out along the leg's rest direction, so it bends
                 // outward.
-                Vector3 from = Vector3.up * 1.6f + transform.TransformDirection(turn * new Vector3(feet[i].x, 0f, feet[i].z).normalized);
+                Vector3 knee = Vector3.up * 1.6f + transform.TransformDirection(turn * new Vector3(feet[i].x, 0f, feet[i].z).normalized);
 
                 // every foot is put in place here. A lower part does not hang from its upper part:
                 // the whole of a leg goes up to the foot, so where the two sit together is part of
                 // the leg's shape, not something to be got right by hanging it down from the top.
-                Creature.Reach(uppers[i], lowers[i], upperLength, lowerLength, to, from);
+                Creature.Reach(uppers[i], lowers[i], upperLength, lowerLength, to, knee);
             }
 
             // the coil, while she winds it: placed by its foot, half its height below its middle

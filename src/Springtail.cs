@@ -317,22 +317,22 @@ namespace AntWorld
             if (cork != null)
             {
                 // He stands behind the cork, facing the way it is to go.
-                Vector3 from = Vector3.ProjectOnPlane(corkLands - cork.position, Vector3.up).normalized;
+                Vector3 way = Vector3.ProjectOnPlane(corkLands - cork.position, Vector3.up).normalized;
                 // He stands one unit behind the cork, on the far side from where it will land.
-                Vector3 stands = cork.position - from;
+                Vector3 stands = cork.position - way;
                 stands.y = deckPlace.y;
-                yield return HopTo(stands, Quaternion.LookRotation(from, Vector3.up));
+                yield return HopTo(stands, Quaternion.LookRotation(way, Vector3.up));
                 // Off and across in an arc, turning over on the way.
-                Vector3 from2 = cork.position;
+                Vector3 corkFrom = cork.position;
                 // The cork lands at least 1.7 units from the ant, so it does not come down on it.
                 Vector3 lands = Beside(corkLands, 1.7f);
                 Quaternion fromTurn = cork.rotation;
-                float top = from2.y + 0.7f;
+                float top = corkFrom.y + 0.7f;
                 yield return Over(0.2f, t => squat = Arc(t));
                 yield return Over(0.75f, t =>
                 {
-                    Vector3 place = Vector3.Lerp(from2, lands, t);
-                    place.y = Mathf.Lerp(Mathf.Lerp(from2.y, top, t), Mathf.Lerp(top, lands.y, t), t);
+                    Vector3 place = Vector3.Lerp(corkFrom, lands, t);
+                    place.y = Mathf.Lerp(Mathf.Lerp(corkFrom.y, top, t), Mathf.Lerp(top, lands.y, t), t);
                     // Over the flight it turns once fully about x and 140 degrees about z.
                     cork.SetPositionAndRotation(place, fromTurn * Quaternion.Euler(360f * t, 0f, 140f * t));
                 });
@@ -422,8 +422,8 @@ namespace AntWorld
             for (int i = 0; i < antennae.Length; i++) antennae[i].localRotation = _antennaRest[i] * Quaternion.Euler(Mathf.Sin(Clock * 2.3f + i * 2) * 8f + 34 * sad - 14 * proud, Mathf.Sin(Clock * 1.7f + i) * 8f, 0);
             if (spring != null) spring.localRotation = _springRest * Quaternion.Euler(-70 * air + 16 * squat, 0, 0);
             // Sad narrows the eyes by up to 35 percent and proud widens them by 15.
-            float shut = Blink() * (1f - 0.35f * sad + 0.15f * proud);
-            for (int i = 0; i < eyes.Length; i++) eyes[i].localScale = Vector3.Scale(_eyeRest[i], new Vector3(1, shut, 1));
+            float open = Blink() * (1f - 0.35f * sad + 0.15f * proud);
+            for (int i = 0; i < eyes.Length; i++) eyes[i].localScale = Vector3.Scale(_eyeRest[i], new Vector3(1, open, 1));
         }
     }
 }

@@ -426,9 +426,9 @@ namespace AntWorld
                 gait.Stand(transform);
 
             // Full nap shuts the eyes to 32%, and straining widens them by up to 25%.
-            float close = Mathf.Lerp(1f, 0.32f, _nap) * Blink() * (1f + 0.25f * _strain);
+            float open = Mathf.Lerp(1f, 0.32f, _nap) * Blink() * (1f + 0.25f * _strain);
             for (int i = 0; i < eyes.Length; i++)
-                eyes[i].localScale = Vector3.Scale(_eyeRest[i], new Vector3(1f, close, 1f));
+                eyes[i].localScale = Vector3.Scale(_eyeRest[i], new Vector3(1f, open, 1f));
         }
     }
 }
