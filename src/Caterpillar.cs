@@ -201,7 +201,7 @@ namespace AntWorld
 
             // after a moment he takes up his fidgeting again, just where he lies back down
             // onto the bristle
-            yield return Creature.Wait(0.6f);
+            yield return Wait(0.6f);
             // 5.168 / Round = 0.68, the start of the second roll-down, so he picks up the loop
             // just before the second prick.
             _habit = 5.168f;
@@ -211,7 +211,7 @@ namespace AntWorld
         {
             yield return Over(0.4f, t => _sleep = 1 - 0.6f * t);
             Say(Asleep);
-            yield return Creature.Wait(1.1f);
+            yield return Wait(1.1f);
             yield return Over(0.6f, t => _sleep = 0.4f + 0.6f * t);
         }
 

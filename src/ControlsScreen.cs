@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace AntWorld
@@ -111,8 +112,8 @@ namespace AntWorld
 
             // The controller has nothing to point at with: it picks from the
             // screen, and must always have something chosen to say which.
-            if (UnityEngine.EventSystems.EventSystem.current != null
-                && UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject != beginButton.gameObject)
+            if (EventSystem.current != null
+                && EventSystem.current.currentSelectedGameObject != beginButton.gameObject)
             {
                 ChooseButton();
             }
@@ -121,8 +122,8 @@ namespace AntWorld
         /// <summary>Always something selected, so the controller has a place to begin from.</summary>
         void ChooseButton()
         {
-            if (UnityEngine.EventSystems.EventSystem.current != null)
-                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(beginButton.gameObject);
+            if (EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(beginButton.gameObject);
         }
 
         void UpdateControls()

@@ -530,7 +530,7 @@ namespace AntWorld
                 // every foot is put in place here. A lower part does not hang from its upper part:
                 // the whole of a leg goes up to the foot, so where the two sit together is part of
                 // the leg's shape, not something to be got right by hanging it down from the top.
-                Creature.Reach(uppers[i], lowers[i], upperLength, lowerLength, to, knee);
+                Reach(uppers[i], lowers[i], upperLength, lowerLength, to, knee);
             }
 
             // the coil, while she winds it: placed by its foot, half its height below its middle

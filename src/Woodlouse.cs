@@ -144,7 +144,7 @@ namespace AntWorld
         {
             // Waving in goes from 0 to 1 over 0.35 s and waving out goes from 1 to 0. Nothing
             // stops the coroutine, so calling it twice quickly makes both write to _wave.
-            StartCoroutine(Over(0.35f, delegate (float t) { _wave = waving ? t : 1f - t; }));
+            StartCoroutine(Over(0.35f, t => _wave = waving ? t : 1f - t));
         }
 
         // How far he has walked, which drives the plates and antennae
@@ -164,7 +164,7 @@ namespace AntWorld
             float from = _nap;
             // The starting nap is captured, so a half-closed nap eases out from where it was
             // instead of jumping to 1 first.
-            if (from > 0f) yield return Over(0.35f, delegate (float t) { _nap = from * (1f - t); });
+            if (from > 0f) yield return Over(0.35f, t => _nap = from * (1f - t));
         }
 
         IEnumerator WalkWay(bool home)
@@ -195,22 +195,22 @@ namespace AntWorld
 
             // Lift it a little, to show the space is there
             if (seal != null) seal.LiftTo(seal.tryAngle, 0.7f);
-            yield return Over(0.7f, delegate (float t) { _rear = 0.4f * t; _strain = t; });
+            yield return Over(0.7f, t => { _rear = 0.4f * t; _strain = t; });
             yield return Wait(0.8f);
             if (seal != null) seal.LiftTo(seal.restAngle, 0.3f);
-            yield return Over(0.3f, delegate (float t) { _rear = 0.4f * (1f - t); _strain = 1f - t; });
+            yield return Over(0.3f, t => { _rear = 0.4f * (1f - t); _strain = 1f - t; });
 
             yield return WalkTo(AtSeal, walkSpeed * 0.5f, Stepped, true);
             yield return TurnTo(player.Centre);
-            yield return Over(0.35f, delegate (float t) { _brow = t; });
+            yield return Over(0.35f, t => _brow = t);
             yield return Wait(0.9f);
-            yield return Over(0.3f, delegate (float t) { _brow = 1f - t; });
+            yield return Over(0.3f, t => _brow = 1f - t);
             Say(Want);
             yield return Wait(4.5f);
 
             yield return WalkWay(true);
             yield return TurnTo(restTurn);
-            yield return Over(0.5f, delegate (float t) { _nap = t; });
+            yield return Over(0.5f, t => _nap = t);
         }
 
         IEnumerator SayAgain(Interactor player, bool shake)
@@ -220,7 +220,7 @@ namespace AntWorld
             // Shown something he is not after, he shakes it off first
             if (shake)
             {
-                yield return Over(0.5f, delegate (float t) { _shake = Arc(t); });
+                yield return Over(0.5f, t => _shake = Arc(t));
                 _shake = 0f;
             }
             _asked++;
@@ -237,11 +237,11 @@ namespace AntWorld
 
             // Ducked to his feet for a taste: everything below a woodlouse's shell is feet,
             // so this costs him nothing but dignity. Something dirty he shakes off
-            yield return Over(0.4f, delegate (float t) { _sip = Arc(t); });
+            yield return Over(0.4f, t => _sip = Arc(t));
             _sip = 0f;
             if (dirty)
             {
-                yield return Over(0.6f, delegate (float t) { _shake = Arc(t); });
+                yield return Over(0.6f, t => _shake = Arc(t));
                 _shake = 0f;
             }
             else
@@ -249,7 +249,7 @@ namespace AntWorld
                 for (int i = 0; i < 2; i++)
                 {
                     if (fluff != null) { fluff.gameObject.SetActive(true); fluff.localScale = Vector3.one; }
-                    yield return Over(0.45f, delegate (float t)
+                    yield return Over(0.45f, t =>
                     {
                         _cough = Arc(t);
                         if (fluff == null) return;
@@ -278,11 +278,11 @@ namespace AntWorld
             yield return TurnTo(player.Centre);
             for (int i = 0; i < 3; i++)
             {
-                yield return Over(0.42f, delegate (float t) { _sip = Arc(t); });
+                yield return Over(0.42f, t => _sip = Arc(t));
             }
             _sip = 0f;
             Swab.State = Swab.Dry;
-            yield return Over(0.9f, delegate (float t) { _stretch = Arc(t); });
+            yield return Over(0.9f, t => _stretch = Arc(t));
             _stretch = 0f;
 
             // Already at the seal, he need not walk the way there again
@@ -303,7 +303,7 @@ namespace AntWorld
             // space: if he let it go, it would be shut
             Stage = Holding;
             if (seal != null) seal.LiftTo(seal.liftedAngle, 0.9f);
-            yield return Over(0.9f, delegate (float t) { _rear = Smooth(t); _strain = 0.45f * t; });
+            yield return Over(0.9f, t => { _rear = Smooth(t); _strain = 0.45f * t; });
             yield return Wait(0.4f);
             Say(Plan, 1);
         }
@@ -322,24 +322,24 @@ namespace AntWorld
 
             // Pushed the rest of the way up and wedged so it stays there
             if (seal != null) seal.LiftTo(seal.proppedAngle, 1f);
-            yield return Over(1f, delegate (float t) { _rear = 1f - Smooth(t); _strain = 0.45f * (1f - t); });
+            yield return Over(1f, t => { _rear = 1f - Smooth(t); _strain = 0.45f * (1f - t); });
 
             yield return WalkTo(AtSeal, walkSpeed * 0.4f, Stepped, true);
             yield return WalkTo(aside, walkSpeed, Stepped);
             yield return TurnTo(asideTurn);
-            yield return Over(0.35f, delegate (float t) { _wave = t; });
+            yield return Over(0.35f, t => _wave = t);
             Say(Duck);
             yield return Wait(1.6f);
-            yield return Over(0.35f, delegate (float t) { _wave = 1f - t; });
+            yield return Over(0.35f, t => _wave = 1f - t);
         }
 
         // Once the way is open, he waves the player on through
         IEnumerator PointTheWay(Interactor player)
         {
-            yield return Over(0.35f, delegate (float t) { _wave = t; });
+            yield return Over(0.35f, t => _wave = t);
             Say(Duck);
             yield return Wait(1.2f);
-            yield return Over(0.35f, delegate (float t) { _wave = 1f - t; });
+            yield return Over(0.35f, t => _wave = 1f - t);
         }
 
         /// <summary>Hold a look for acceptance testing: "rest", "drink", "lift", "wave", "brow" or "glad".</summary>
