@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AntWorld.Tests
 {
-    /// <summary>The menu's jobs: title card, new game, opening, controls guide, continue, settings, exit and saving.</summary>
+    /// <summary>The menu: the title card, new game, opening, controls guide, continue, settings, exit and saving.</summary>
     public class MenuTests
     {
         static string SaveFile => Path.Combine(Play.Data, "save.json");

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AntWorld.Tests
 {
-    /// <summary>The room's jobs 1 to 6: the sign, taking at a Source, the swab at the water spot, the caterpillar, the
+    /// <summary>The room: the sign, taking at a Source, the swab at the water spot, the caterpillar, the
     /// silverfish and the spider. Each begins from a restored game, the ant placed beside the thing.</summary>
     public class RoomTests
     {
